@@ -1,0 +1,10 @@
+namespace ChuckCore.Model.Datatypes
+{
+	/// <summary>
+	/// Types of devices.
+	/// </summary>
+	public enum DeviceTypes
+	{
+		UNDEFINED,
+	}
+}
