@@ -233,6 +233,7 @@ namespace Shredder
 
         public enum DeleteMethods
         {
+            Unknown = 0,
             // ReSharper disable once InconsistentNaming
             FAST = 1,
             // ReSharper disable once InconsistentNaming
@@ -245,7 +246,9 @@ namespace Shredder
             // ReSharper disable once InconsistentNaming
             DO_D_ECE = 6,
             PETER_GUTMANN = 7,
-            NORMAL = 8
+            NORMAL = 8,
+            BrucesThreePass = BRUCE_SCHNEIDER,
+            DoD3 = DO_D_E
         }
 
         #endregion
