@@ -23,12 +23,12 @@ namespace ZalsaNix
             LineSpace = 5;
         }
 
-        public bool AddLine(string text, float fontSize, XFontStyle style)
+        public bool AddLine(string text, float fontSize, XFontStyleEx style)
         {
             return AddLine(new Line() { Text = text, Color = FontColor, Style = style, FontSize = fontSize, FontName = FontName });
 
         }
-        public bool AddLine(string text, XFontStyle style)
+        public bool AddLine(string text, XFontStyleEx style)
         {
             return AddLine(new Line() { Text = text, Color = FontColor, Style = style, FontSize = FontSize, FontName = FontName });
         }

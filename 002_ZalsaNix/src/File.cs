@@ -16,7 +16,7 @@ namespace ZalsaNix
 
         public string FontName { get; set; }
         public float FontSize { get; set; }
-        public XFontStyle FontStyle { get; set; }
+        public XFontStyleEx FontStyle { get; set; }
 
         public XBrush FontColor { get; set; }
 
@@ -31,7 +31,7 @@ namespace ZalsaNix
 
             FontName = "Arial";
             FontSize = 12;
-            FontStyle = XFontStyle.Regular;
+            FontStyle = XFontStyleEx.Regular;
 
             FontColor = XBrushes.Black;
         }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PdfSharp.Drawing;
 using System.Windows;
+using System.Windows.Media.Imaging;
 
 namespace ZalsaNix
 {
@@ -84,6 +85,20 @@ namespace ZalsaNix
                 text = text.Substring(0, max) + end;
             }
             return text;
+        }
+
+        /// <summary>
+        /// Draws a WPF bitmap through PDFsharp's core build, which reads images only from encoded
+        /// streams: the bitmap is encoded as PNG into memory.
+        /// </summary>
+        public static XImage FromBitmapSource(BitmapSource source)
+        {
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(source));
+            System.IO.MemoryStream stream = new System.IO.MemoryStream();
+            encoder.Save(stream);
+            stream.Position = 0;
+            return XImage.FromStream(stream);
         }
     }
 }

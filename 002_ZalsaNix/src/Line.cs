@@ -13,13 +13,13 @@ namespace ZalsaNix
         public string Text { get; set; }
         public string FontName { get; set; }
         public float FontSize { get; set; }
-        public XFontStyle Style { get; set; }
+        public XFontStyleEx Style { get; set; }
         public XBrush Color { get; set; }
         public LineBase()
         {
             FontName = "Arial";
             FontSize = 12f;
-            Style = XFontStyle.Regular;
+            Style = XFontStyleEx.Regular;
 
             Color = XBrushes.Black;
         }

@@ -30,7 +30,7 @@ namespace ZalsaNix
             {
                 BitmapImage image = new BitmapImage(Logo);
                 // The logo's right edge sits on the right margin and its top on the top margin.
-                handle.DrawImage(XImage.FromBitmapSource(image), Width - Margin.Right - image.Width, Margin.Top, image.Width, image.Height);
+                handle.DrawImage(Helper.FromBitmapSource(image), Width - Margin.Right - image.Width, Margin.Top, image.Width, image.Height);
 
                 LogoHeight = image.Height;
                 LogoWidth = image.Width;

@@ -12,7 +12,7 @@ namespace ZalsaNix
     {
         public string FontName { get; set; }
         public float FontSize { get; set; }
-        public XFontStyle FontStyle { get; set; }
+        public XFontStyleEx FontStyle { get; set; }
 
         public XBrush FontColor { get; set; }
 
@@ -52,8 +52,8 @@ namespace ZalsaNix
 
         protected virtual void OnDraw(XGraphics handle)
         {
-            // Clearing first paints the whole page in Color before subclasses draw over it.
-            Graphics.Clear(Color);
+            // Filling the page rectangle paints the whole page in Color before subclasses draw over it.
+            Graphics.DrawRectangle(new XSolidBrush(Color), 0, 0, Width, Height);
         }
     }
 }

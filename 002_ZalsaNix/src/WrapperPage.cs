@@ -18,7 +18,7 @@ namespace ZalsaNix
             Text = String.Empty;
 
             FontSize = 20;
-            FontStyle = XFontStyle.Bold;
+            FontStyle = XFontStyleEx.Bold;
         }
 
         protected override void OnDraw(XGraphics handle)
@@ -41,7 +41,7 @@ namespace ZalsaNix
             yImage += textsize.Height;
             if (bitmap != null)
             {
-                handle.DrawImage(XImage.FromBitmapSource(bitmap), Width / 2 - bitmap.Width / 2, Height / 2 - yImage / 2);
+                handle.DrawImage(Helper.FromBitmapSource(bitmap), Width / 2 - bitmap.Width / 2, Height / 2 - yImage / 2);
             }
             // Text sits at the bottom of the centred block: its baseline is half the combined
             // height below the centre, minus the text height.
