@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+using S = Shredder.Shredder;
+
+public class ShredderTests : IDisposable
+{
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "shredder-" + Guid.NewGuid().ToString("N"));
+
+    public ShredderTests() { Directory.CreateDirectory(_dir); }
+
+    public void Dispose() { Directory.Delete(_dir, true); }
+
+    private string MakeFile(string name)
+    {
+        string path = Path.Combine(_dir, name);
+        File.WriteAllBytes(path, Enumerable.Repeat((byte)0x5A, 100000).ToArray());
+        return path;
+    }
+
+    // As 008's FileShredder dialog does: Files, SetMethod(method, 0, 1, 1), Delete(true).
+    [Fact]
+    public void DialogShredsQueuedFilesAndReportsThem()
+    {
+        var files = new List<string> { MakeFile("a.txt"), MakeFile("b ü.bin"), MakeFile("c") };
+        var progress = new List<int>();
+        S.ShredderProgressDelegate onProgress = () => progress.Add(S.ShredderProgress);
+        S.ProgressChanged += onProgress;
+        try
+        {
+            S.Files = files;
+            S.SetMethod(S.DeleteMethods.DoD3, 0, 1, 1);
+            var run = new Thread(() => S.Delete(true));
+            run.Start();
+            Assert.True(run.Join(30000));
+        }
+        finally { S.ProgressChanged -= onProgress; }
+
+        Assert.All(files, f => Assert.False(File.Exists(f)));
+        Assert.Equal(files, S.FilesDeleted);
+        Assert.Equal(100, progress.Last());
+    }
+
+    // As 001's FileShredder does: ClearList, Files, SetMethod, StartShredder with its own callbacks,
+    // waiting for the negative progress. A missing file is not reported; the end comes once.
+    [Fact]
+    public void MissingFileIsNotReportedAndRunEndsOnce()
+    {
+        string real = MakeFile("real.txt"), missing = Path.Combine(_dir, "missing.txt");
+        var deleted = new List<string>();
+        int ends = 0;
+        var done = new ManualResetEvent(false);
+        S.ClearList();
+        S.Files = new List<string> { missing, real };
+        S.SetMethod(S.DeleteMethods.PETER_GUTMANN, 0, 1, 1);
+
+        Assert.True(S.StartShredder(p => { deleted.Add(p); return true; },
+                                    p => { if (p < 0) { ends++; done.Set(); } return p >= 0; }));
+        Assert.True(done.WaitOne(30000));
+        S.StopShredder();
+
+        Assert.Equal(new[] { real }, deleted);
+        Assert.False(File.Exists(real));
+        Assert.Equal(1, ends);
+    }
+
+    // StopShredder frees the callback handles at once, so nothing may call back after it returns.
+    [Fact]
+    public void NoCallbackAfterStop()
+    {
+        S.ClearList();
+        S.Files = Enumerable.Range(0, 20).Select(i => MakeFile("f" + i)).ToList();
+        S.SetMethod(S.DeleteMethods.PETER_GUTMANN, 0, 1, 1);
+        int calls = 0, ends = 0;
+        S.StartShredder(p => { Interlocked.Increment(ref calls); return true; },
+                        p => { Interlocked.Increment(ref calls); if (p < 0) ends++; return true; });
+        S.StopShredder();
+        int atStop = calls;
+        Thread.Sleep(300);
+
+        Assert.Equal(atStop, calls);
+        Assert.Equal(1, ends);
+    }
+}
