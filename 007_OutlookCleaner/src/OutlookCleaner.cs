@@ -401,7 +401,7 @@ namespace OutlookCleaner
             // Late-bound lookup lets Size be read from any item type in the folder (mail, meeting,
             // report and so on) without casting to each interface.
             return m_type.InvokeMember(propertyName,
-                BindingFlags.Public | BindingFlags.GetField | BindingFlags.GetProperty,
+                BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetField | BindingFlags.GetProperty,
                 null, m_item, null);
         }
 
@@ -578,7 +578,7 @@ namespace OutlookCleaner
             {
                 createdNewInstance = true;
                 // Creates the application through its class id, so no ProgID lookup is involved.
-                return (Microsoft.Office.Interop.Outlook.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046")));
+                return new Microsoft.Office.Interop.Outlook.Application();
             }
 
             createdNewInstance = false;
