@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using AbSettingsKeeper;
+using Microsoft.Win32;
+using Xunit;
+
+public class LanguageTests
+{
+    private static AbFlexTrans.LanguageInfo Lang(string culture)
+    {
+        return new AbFlexTrans.AbFlexTrans().AllLanguages.Single(l => l.LanguageCultureName == culture);
+    }
+
+    [Fact]
+    public void KeyIsLookedUpInBothLanguages()
+    {
+        Assert.Equal("Einstellungen", Lang("de").GetEntry("menu.settings"));
+        Assert.Equal("Settings", Lang("en").GetEntry("menu.settings"));
+        // MainWindow picks the German web site by this exact name.
+        Assert.Equal("German [de]", Lang("de").LanguageName);
+    }
+
+    [Fact]
+    public void MissingKeyGivesTheKeyItself()
+    {
+        // Callers format the text and take Substring(1) of titles: never null or empty.
+        Assert.Equal("no.such.key", Lang("en").GetEntry("no.such.key"));
+    }
+
+    [Fact]
+    public void ChosenLanguageIsStoredAndFoundAgain()
+    {
+        string app = "GuiStubsTest" + Guid.NewGuid().ToString("N");
+        var keeper = new SettingsKeeper(Managers.ManagerType.RegistryLocalMachine, app, true);
+        var aft = new AbFlexTrans.AbFlexTrans();
+        try
+        {
+            // Nothing stored: Settings.Language then falls back to the auto guess.
+            Assert.Null(aft.GetLanguage(keeper));
+            aft.SaveLanguage(keeper, Lang("de"));
+            Assert.Equal("de", new AbFlexTrans.AbFlexTrans().GetLanguage(keeper).LanguageCultureName);
+        }
+        finally
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\" + app, false);
+        }
+    }
+
+    [Fact]
+    public void EveryKeyTheGuiReadsHasAUsableTextInEachLanguage()
+    {
+        string dir = AppDomain.CurrentDomain.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(dir, "008_WashAndGo")))
+            dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+        var keys = Directory.GetFiles(Path.Combine(dir, "008_WashAndGo", "src"), "*.cs", SearchOption.AllDirectories)
+            .SelectMany(f => Regex.Matches(File.ReadAllText(f), "GetEntry\\(\"([^\"]+)\"\\)").Cast<Match>())
+            .Select(m => m.Groups[1].Value).Distinct().ToList();
+        Assert.NotEmpty(keys);
+        foreach (var lang in new AbFlexTrans.AbFlexTrans().AllLanguages)
+            foreach (string key in keys)
+            {
+                string text = lang.GetEntry(key);
+                Assert.True(text != key, lang + " lacks " + key);
+                string.Format(text, 1, 2);
+            }
+    }
+}
