@@ -184,12 +184,12 @@ namespace ChuckCore.Perform
                 {
                     if (successfulBackups.Contains(fileName))
                     {
-                        CGroup.MoveStateToNewGroup(fileState, backup.BackupGroup, groupAfterSuccess);
+                        CGroup.MoveStateToNewGroup((AbstractState)fileState, backup.BackupGroup, groupAfterSuccess);
                         stateMoved = true;
                     }
                     else if (failedBackups.Contains(fileName))
                     {
-                        CGroup.MoveStateToNewGroup(fileState, backup.BackupGroup, groupAfterFailure);
+                        CGroup.MoveStateToNewGroup((AbstractState)fileState, backup.BackupGroup, groupAfterFailure);
                         stateMoved = true;
                     }
                 }
@@ -197,7 +197,7 @@ namespace ChuckCore.Perform
                 // goes to the no-result group.
                 if (!stateMoved)
                 {
-                    CGroup.MoveStateToNewGroup(fileState, backup.BackupGroup, groupAfterNoResult);
+                    CGroup.MoveStateToNewGroup((AbstractState)fileState, backup.BackupGroup, groupAfterNoResult);
                 }
             }
             foreach (FileContentState contentState in successfulFileContentStateBackups)
@@ -522,7 +522,7 @@ namespace ChuckCore.Perform
         /// (shredded if a method is given), then directories with the longest paths first. Only one
         /// delete runs at a time, and it starts only after any backup has finished.
         /// </summary>
-        private void DeleteAllStatesInGroup(object synclock, CGroup cGroup, Shredder.Shredder.DeleteMethods deleteMethod)
+        private void DeleteAllStatesInGroup(object synclock, CGroup cGroup, global::Shredder.Shredder.DeleteMethods deleteMethod)
         {
             lock (_syncLockDelete)
             {
@@ -540,7 +540,7 @@ namespace ChuckCore.Perform
                     var fileContentStates = cGroup.States.GetListOfType<FileContentState>();
                     // Files that belong to a pattern with content states are left out. Their
                     // content is rewritten, not deleted.
-                    files = files.Where(element => !fileContentStates.Any(e => e.Pattern.Id == element.Pattern.Id)).ToList();
+                    files = files.Where(element => !fileContentStates.Any(e => e.FileState.Pattern.Id == element.Pattern.Id)).ToList();
                     // States are keyed by full path, so several states on the same path count as
                     // one progress unit and are reported together.
                     var pathToStateMapping = new Dictionary<string, IList<IDeletableState>>();
@@ -629,7 +629,7 @@ namespace ChuckCore.Perform
                             bool fileIsRemoved;
                             // Unknown means a plain delete. Any other method tries the shredder
                             // first, and a plain delete follows if shredding fails.
-                            if (deleteMethod == Shredder.Shredder.DeleteMethods.Unknown)
+                            if (deleteMethod == global::Shredder.Shredder.DeleteMethods.Unknown)
                             {
                                 fileIsRemoved = file.Delete();
                             }
@@ -751,7 +751,7 @@ namespace ChuckCore.Perform
         /// action starts.
         /// </summary>
         public void ExecuteGroup(object synclock, CGroup cGroup,
-            Shredder.Shredder.DeleteMethods deleteMethod = Shredder.Shredder.DeleteMethods.Unknown,
+            global::Shredder.Shredder.DeleteMethods deleteMethod = global::Shredder.Shredder.DeleteMethods.Unknown,
             IDictionary<long, bool> ignoredPatternIds = null)
         {
             if (cGroup == null)
@@ -854,14 +854,14 @@ namespace ChuckCore.Perform
                 {
                     return;
                 }
-                iGroup = new CGroup("[IGNORED_GROUP]");
+                iGroup = new CGroup("[IGNORED_GROUP]", null);
                 _patterns.Add(iGroup);
                 _ignoredGroup = iGroup;
                 _ignoredGroupCreated = true;
             }
         }
 
-        public void ExecuteGroup(object synclock, CGroup cGroup, Shredder.Shredder.DeleteMethods deleteMethod)
+        public void ExecuteGroup(object synclock, CGroup cGroup, global::Shredder.Shredder.DeleteMethods deleteMethod)
         {
             ExecuteGroup(synclock, cGroup, deleteMethod, null);
         }
@@ -869,7 +869,7 @@ namespace ChuckCore.Perform
         /// Runs every group whose name equals cGroupName, then publishes results once.
         /// </summary>
         public void ExecuteGroupWithName(object synclock, string cGroupName,
-            Shredder.Shredder.DeleteMethods deleteMethod = Shredder.Shredder.DeleteMethods.Unknown,
+            global::Shredder.Shredder.DeleteMethods deleteMethod = global::Shredder.Shredder.DeleteMethods.Unknown,
             IDictionary<long, bool> ignoredPatterns = null)
         {
             CGroup[] groupsOfPatterns = null;
@@ -909,9 +909,9 @@ namespace ChuckCore.Perform
 
         public void ExecuteGroupWithName(object synclock, string cGroupName, IDictionary<long, bool> ignoredPatterns)
         {
-            ExecuteGroupWithName(synclock, cGroupName, Shredder.Shredder.DeleteMethods.Unknown, ignoredPatterns);
+            ExecuteGroupWithName(synclock, cGroupName, global::Shredder.Shredder.DeleteMethods.Unknown, ignoredPatterns);
         }
-        public void ExecuteGroupAsync(object synclock, CGroup cGroup, Shredder.Shredder.DeleteMethods deleteMethod = Shredder.Shredder.DeleteMethods.Unknown)
+        public void ExecuteGroupAsync(object synclock, CGroup cGroup, global::Shredder.Shredder.DeleteMethods deleteMethod = global::Shredder.Shredder.DeleteMethods.Unknown)
         {
             ThreadPool.QueueUserWorkItem(o =>
             {

@@ -14,7 +14,7 @@ namespace ChuckCore.Model.Datatypes
 				RegistryHiveTypes.HKEY_CURRENT_CONFIG,
 				RegistryHiveTypes.HKEY_CURRENT_USER,
 				RegistryHiveTypes.HKEY_LOCAL_MACHINE,
-				RegistryHiveTypes.KEY_USERS,
+				RegistryHiveTypes.HKEY_USERS,
 				RegistryHiveTypes.PERFORMANCE_DATA,
 			};
 
@@ -60,7 +60,7 @@ namespace ChuckCore.Model.Datatypes
 					return Registry.CurrentUser;
 				case RegistryHiveTypes.HKEY_LOCAL_MACHINE:
 					return Registry.LocalMachine;
-				case RegistryHiveTypes.KEY_USERS:
+				case RegistryHiveTypes.HKEY_USERS:
 					return Registry.Users;
 				case RegistryHiveTypes.PERFORMANCE_DATA:
 					return Registry.PerformanceData;

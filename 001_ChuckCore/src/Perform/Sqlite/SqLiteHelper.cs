@@ -71,7 +71,7 @@ namespace ChuckCore.Perform.Sqlite
                 {
                     // Busy is logged at once with no retry; other errors are retried with 300 ms
                     // pauses, up to 5 tries.
-                    if (i > 3 || e.ErrorCode == SQLiteErrorCode.Busy)
+                    if (i > 3 || e.ResultCode == SQLiteErrorCode.Busy)
                     {
                         ActionPerformer.Log.LogException("Error executing sqlite command", e);
                         break;

@@ -1,0 +1,9 @@
+namespace ChuckCore.Task
+{
+    /// <summary>
+    /// The namespace is imported by the pattern classes; it holds no types of its own.
+    /// </summary>
+    internal static class NamespaceDoc
+    {
+    }
+}

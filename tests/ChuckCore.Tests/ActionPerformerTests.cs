@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AbLogger;
+using AbWpfRegistration;
+using ChuckCore.LoadSave;
+using ChuckCore.Model;
+using ChuckCore.Model.Datatypes;
+using ChuckCore.Model.Enums;
+using ChuckCore.Model.Patterns;
+using ChuckCore.Perform;
+using Ionic.Zip;
+using Microsoft.Win32;
+using Xunit;
+using Action = ChuckCore.Model.Enums.Action;
+
+namespace ChuckCore.Tests
+{
+    // The drive scan reads drives as "c:\" roots through FileFinder, which Mono cannot map, so the
+    // file jobs get their file states put into the loaded groups as a scan would, and run through
+    // ExecuteGroupWithName as the program calls them after a scan.
+    public class ActionPerformerTests : IDisposable
+    {
+        private static readonly ErrorHandler Log = new ErrorHandler(log4net.LogManager.GetLogger("test"), null, "test", 1f, default(LicenseKeyType), null);
+        // Lower case: the backup looks files up by their lower-cased path.
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "chuckcore" + Guid.NewGuid().ToString("N")).ToLowerInvariant();
+
+        public ActionPerformerTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+
+        private ActionPerformer Load(params CPattern[] patterns)
+        {
+            var path = Path.Combine(_dir, "patterns.xml");
+            using (var stream = File.Create(path))
+            {
+                DescriptionFileLoader.CreateSerializer().Serialize(stream, patterns.ToList());
+            }
+            var performer = new ActionPerformer(Log, path, "test") { InvokeEventsSynchronus = true };
+            // The groups run on the results of a scan.
+            performer.Execute(new object());
+            return performer;
+        }
+
+        private string MakeFile(string name, string content = "x")
+        {
+            var path = Path.Combine(_dir, name);
+            File.WriteAllText(path, content);
+            return path;
+        }
+
+        private static CGroup Group(string name, Action action, CGroup afterSuccess, params CPattern[] patterns)
+        {
+            var group = new CGroup(name, null) { GroupAction = action, MoveToGroupAfterSuccess = afterSuccess };
+            foreach (var pattern in patterns)
+            {
+                group.AddPattern(pattern);
+            }
+            return group;
+        }
+
+        private static CGroup Named(ActionPerformer performer, string name)
+        {
+            return performer.Patterns.OfType<CGroup>().Single(group => group.Name == name);
+        }
+
+        private static FileState AddFileState(ActionPerformer performer, string group, string path, bool deletePrevented = false)
+        {
+            var state = new FileState(new FileInfo(path), null, null, performer.Patterns.OfType<CFilePattern>().Single(), deletePrevented);
+            Named(performer, group).States.Add(state);
+            return state;
+        }
+
+        [Fact]
+        public void DeleteGroupRemovesItsFilesAndMovesThemToTheSuccessGroup()
+        {
+            var deleted = new CGroup("deleted", null);
+            var filePattern = new CFilePattern("tmp", new List<CDirectoryPattern>(), new List<string> { "*.tmp" });
+            var performer = Load(Group("delete", Action.DELETE, deleted, filePattern), deleted, filePattern);
+            var file = MakeFile("a.tmp");
+            var prevented = MakeFile("b.tmp");
+            var other = MakeFile("c.txt");
+            AddFileState(performer, "delete", file);
+            AddFileState(performer, "delete", prevented, true);
+
+            performer.ExecuteGroupWithName(new object(), "delete");
+
+            Assert.False(File.Exists(file));
+            Assert.True(File.Exists(prevented));
+            Assert.True(File.Exists(other));
+            Assert.Equal(file, ((FileState)Named(performer, "deleted").States.Single()).GetName());
+            Assert.Equal(prevented, ((FileState)Named(performer, "delete").States.Single()).GetName());
+        }
+
+        [Fact]
+        public void BackupGroupZipsItsFilesAndMovesThemToTheSuccessGroup()
+        {
+            var saved = new CGroup("saved", null);
+            var filePattern = new CFilePattern("tmp", new List<CDirectoryPattern>(), new List<string> { "*.tmp" });
+            var performer = Load(Group("backup", Action.BACKUP, saved, filePattern), saved, filePattern);
+            var backups = Directory.CreateDirectory(Path.Combine(_dir, "backups"));
+            performer.BackupDestionationDirectory = backups;
+            // 0, the default, lets only empty files into the archive.
+            performer.MaxBackupFileSize = long.MaxValue;
+            var file = MakeFile("a.tmp", "content");
+            AddFileState(performer, "backup", file);
+
+            performer.ExecuteGroupWithName(new object(), "backup");
+
+            using (var zip = ZipFile.Read(backups.GetFiles().Single().FullName))
+            {
+                Assert.Contains(zip.Entries, entry => entry.FileName.EndsWith("/a.tmp"));
+            }
+            Assert.True(File.Exists(file));
+            Assert.Single(Named(performer, "saved").States);
+        }
+
+        [Fact]
+        public void FileContentGroupRewritesTheMatchingContent()
+        {
+            var filePattern = new CFilePattern("txt", new List<CDirectoryPattern>(), new List<string> { "*.txt" });
+            var contentPattern = new CFileContentPattern("secret", filePattern, @"secret\d+", "xxx", false, Action.REPLACE_REGEXES, 0, RegexFileInterpreterType.REGULAR_EXPRESSION);
+            var performer = Load(Group("rewrite", Action.REPLACE_REGEXES, null, contentPattern), filePattern, contentPattern);
+            var file = MakeFile("a.txt", "user secret42 end");
+            var fileState = new FileState(new FileInfo(file), null, null, performer.Patterns.OfType<CFilePattern>().Single(), true);
+            var loadedContentPattern = performer.Patterns.OfType<CFileContentPattern>().Single();
+            Assert.Same(fileState.FilePattern, loadedContentPattern.ParentFilePattern);
+            Named(performer, "rewrite").States.Add(new FileContentState(loadedContentPattern, fileState, 1, 8));
+
+            performer.ExecuteGroupWithName(new object(), "rewrite");
+
+            Assert.Equal("user xxx end", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void RegistryGroupChangesTheValueTheScanFound()
+        {
+            var keyPath = @"Software\ChuckCoreTest\" + Guid.NewGuid().ToString("N");
+            using (var key = Registry.CurrentUser.CreateSubKey(keyPath))
+            {
+                key.SetValue("Setting", "old");
+            }
+            try
+            {
+                var category = new CCategoryPattern("app", null);
+                var keyPattern = new CRegistryPattern("key", new CRegistryKeyRegex(RegistryHiveTypes.HKEY_CURRENT_USER, keyPath), "Setting") { Category = category };
+                var dataPattern = new CRegistryDataPattern("data", keyPattern, RegistryValueKind.String, Action.CHANGE_REGISTRY_VALUES, "old", "new", false, false, null, null);
+                var performer = Load(Group("registry", Action.CHANGE_REGISTRY_VALUES, null, keyPattern, dataPattern), category, keyPattern, dataPattern);
+
+                Assert.Single(Named(performer, "registry").States.OfType<RegistryDataState>());
+                performer.ExecuteGroupWithName(new object(), "registry");
+
+                using (var key = Registry.CurrentUser.OpenSubKey(keyPath))
+                {
+                    Assert.Equal("new", key.GetValue("Setting"));
+                }
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(keyPath);
+            }
+        }
+
+        [Fact]
+        public void BrokenDescriptionFileIsRejected()
+        {
+            var path = MakeFile("broken.xml", "<ArrayOfCPattern><CPattern");
+
+            Assert.Throws<InvalidOperationException>(() => new ActionPerformer(Log, path, "test"));
+        }
+    }
+}
