@@ -54,6 +54,24 @@ public class InterpreterTests
     }
 
     [Fact]
+    public void OfficeInterpreterEmptiesOnlyTheMatchingProperties()
+    {
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".docx");
+        using (var zip = new Ionic.Zip.ZipFile())
+        {
+            zip.AddEntry("docProps/core.xml", "<cp:coreProperties xmlns:cp=\"urn:cp\" xmlns:dc=\"urn:dc\"><dc:creator>Alice</dc:creator><dc:title>Plan</dc:title></cp:coreProperties>", Encoding.UTF8);
+            zip.Save(path);
+        }
+        var interpreter = new OfficeFileRegexInterpreter(new FileInfo(path), "^(creator|lastModifiedBy)$");
+        Assert.True(interpreter.IsMatch(""));
+        Assert.Equal(5, interpreter.GetDataSize(""));
+        interpreter.GetReplacedText("");
+        Assert.False(interpreter.IsMatch(""));
+        Assert.True(new OfficeFileRegexInterpreter(new FileInfo(path), "title").IsMatch(""));
+        File.Delete(path);
+    }
+
+    [Fact]
     public void FileContentReplacementRewritesMatchedFilesAndSortsTheStates()
     {
         var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
