@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+
+namespace WashAndGo.Api
+{
+    /// <summary>
+    /// Base of the long running jobs (search, backup, clean, restore). Running jobs are listed, so
+    /// CancelAll can stop all of them when the program closes.
+    /// </summary>
+    public abstract class ProgressItemCancelable
+    {
+        private static readonly List<ProgressItemCancelable> s_running = new List<ProgressItemCancelable>();
+
+        public abstract void Cancel();
+
+        public static void CancelAll()
+        {
+            List<ProgressItemCancelable> items;
+            lock (s_running)
+            {
+                items = new List<ProgressItemCancelable>(s_running);
+            }
+            foreach (var item in items)
+            {
+                item.Cancel();
+            }
+        }
+
+        protected void SetRunning(bool running)
+        {
+            lock (s_running)
+            {
+                if (running)
+                {
+                    if (!s_running.Contains(this))
+                    {
+                        s_running.Add(this);
+                    }
+                }
+                else
+                {
+                    s_running.Remove(this);
+                }
+            }
+        }
+    }
+}

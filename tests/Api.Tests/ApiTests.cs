@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using AbLogger;
+using AbWpfRegistration;
+using ChuckCore.LoadSave;
+using ChuckCore.Model;
+using ChuckCore.Model.Datatypes;
+using ChuckCore.Model.Patterns;
+using ChuckCore.Perform.BackupTool;
+using Microsoft.Win32;
+using WashAndGo.Api;
+using WashAndGo.Api.Results.ResultTree;
+using Xunit;
+
+public class ApiTests : IDisposable
+{
+    private const long APP_FOUND = 9001;
+    private const long APP_EMPTY = 9002;
+    private static readonly ErrorHandler Log = new ErrorHandler(log4net.LogManager.GetLogger("test"), null, "test", 1f, default(LicenseKeyType), null);
+    private readonly string _appName = "ApiTest" + Guid.NewGuid().ToString("N");
+    private readonly string _keyPath;
+    // DotNetZipBackup stores folders in lower case, so the test folder is lower case.
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "apitest_" + Guid.NewGuid().ToString("N"));
+
+    public ApiTests()
+    {
+        _keyPath = @"Software\" + _appName;
+        Directory.CreateDirectory(_folder);
+        Backup.DefaultBackupFolder = _folder;
+        // Under Mono the engine cannot scan drives (its drive paths are Windows paths), so the
+        // search finds registry traces: two keys under the test application's key.
+        using (var key = Registry.CurrentUser.CreateSubKey(_keyPath + @"\Traces"))
+        {
+            key.CreateSubKey("One").SetValue("Url", "http://one");
+            key.CreateSubKey("Two").SetValue("Url", "http://two");
+        }
+        var search = new CCategoryPattern { Name = "SEARCH", Id = 9000, ChildCategories = new List<CCategoryPattern>() };
+        var software = new CCategoryPattern { Name = "Test software|Testprogramm", Id = 9010, ChildCategories = new List<CCategoryPattern>() };
+        var found = new CCategoryPattern { Name = "Found", Id = APP_FOUND, ChildCategories = new List<CCategoryPattern>() };
+        var empty = new CCategoryPattern { Name = "Empty", Id = APP_EMPTY, ChildCategories = new List<CCategoryPattern>() };
+        search.ChildCategories.Add(software);
+        software.ChildCategories.AddRange(new[] { found, empty });
+        var traces = new CRegistryPattern { Name = "traces", Id = 9100, RegistryKeyRegex = new CRegistryKeyRegex(RegistryHiveTypes.HKEY_CURRENT_USER, _keyPath + @"\Traces\*"), RegistryValueName = "" };
+        traces.Category = found;
+        var nothing = new CRegistryPattern { Name = "nothing", Id = 9101, RegistryKeyRegex = new CRegistryKeyRegex(RegistryHiveTypes.HKEY_CURRENT_USER, _keyPath + @"\Missing"), RegistryValueName = "" };
+        nothing.Category = empty;
+        var groups = new List<CPattern>();
+        foreach (var name in new[] { "BACKUP", "DELETE", "DELETE_WITHOUT_BACKUP" })
+        {
+            var group = new CGroup { Name = name, Id = 9200 + groups.Count, ChildGroups = new List<CGroup>() };
+            group.GroupAction = name == "BACKUP" ? ChuckCore.Model.Enums.Action.BACKUP : ChuckCore.Model.Enums.Action.DELETE;
+            group.Patterns = new List<CPattern> { traces, nothing };
+            groups.Add(group);
+        }
+        using (var stream = File.Create(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _appName + ".xml")))
+        {
+            DescriptionFileLoader.CreateSerializer().Serialize(stream, new List<CPattern> { search, traces, nothing }.Concat(groups).ToList());
+        }
+    }
+
+    public void Dispose()
+    {
+        Registry.CurrentUser.DeleteSubKeyTree(_keyPath, false);
+        File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _appName + ".xml"));
+        string ignoredFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), _appName);
+        if (Directory.Exists(ignoredFolder))
+        {
+            Directory.Delete(ignoredFolder, true);
+        }
+        Directory.Delete(_folder, true);
+    }
+
+    private static void Wait(Action<EventHandler> subscribe, Action start)
+    {
+        var done = new ManualResetEvent(false);
+        subscribe((sender, e) => done.Set());
+        start();
+        Assert.True(done.WaitOne(TimeSpan.FromMinutes(1)));
+    }
+
+    private Search RunSearch()
+    {
+        var search = new Search(Log, _appName, new object(), false);
+        var statusAtFinish = StatusTypes.Ready;
+        search.Finished += (sender, e) => statusAtFinish = search.Status;
+        Wait(handler => search.Finished += handler, search.Start);
+        Assert.Equal(StatusTypes.Done, statusAtFinish);
+        return search;
+    }
+
+    [Fact]
+    public void SearchReportsTheTracesUnderSearch()
+    {
+        var search = RunSearch();
+
+        var software = search.ResultsTree.GetChildNodeWithName("SEARCH").ChildNodes.Single();
+        Assert.Equal("Testprogramm", software.GetDisplayName(true));
+        var application = software.ChildNodes.Single();
+        Assert.Equal(ResultTreeNodeType.Application, application.TreeNodeType);
+        Assert.Equal(2, application.GetAllSubnodesOfType(ResultTreeNodeType.Registry).Count());
+        Assert.Equal(2, search.NumberOfTraces);
+        Assert.Equal(new List<long> { APP_FOUND }, search.RemoveIdsNotFound(new List<long> { APP_FOUND, APP_EMPTY, 1 }));
+    }
+
+    [Fact]
+    public void IgnoredByCleanerLastsBeyondItsTree()
+    {
+        Search.GetAllApplicationsInDictionary(Search.GetAllSoftwares(_appName, Log))[APP_FOUND].IgnoredByCleaner = true;
+
+        var search = RunSearch();
+
+        Assert.True(Search.GetAllApplicationsInDictionary(search.ResultsTree)[APP_FOUND].IgnoredByCleaner);
+        Assert.False(Search.GetAllApplicationsInDictionary(Search.GetAllSoftwares(_appName, Log))[APP_EMPTY].IgnoredByCleaner);
+        Assert.Equal(0, search.NumberOfFilesAndDirsAndRegisryKeysToBeDeletedOrChanged);
+        string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), _appName, "IgnoredByCleaner.txt");
+        Assert.Contains(APP_FOUND.ToString(), File.ReadAllLines(file));
+    }
+
+    [Fact]
+    public void BackupThenCleanSavesATextProtocolThatFormPathLists()
+    {
+        var search = RunSearch();
+        var backup = search.CreateBackup();
+        Wait(handler => backup.Finished += handler, backup.Start);
+        var cleaner = backup.CreateClean(Shredder.Shredder.DeleteMethods.Unknown, ProtocolsType.Text_Protocol, false);
+        Wait(handler => cleaner.Finished += handler, cleaner.Start);
+        cleaner.CreateCleanProtocol().Save();
+
+        Assert.True(File.Exists(backup.BackupFile.LocalPath + ".txt.zip"));
+        var protocol = CleanProtocol.FormPath(new Uri(_folder)).Single();
+        Assert.True(protocol.HasBackup);
+        Assert.Equal(backup.BackupFile.LocalPath + ".txt.zip", protocol.PdfFile);
+        Assert.True(DateTime.Now - protocol.Time < TimeSpan.FromMinutes(1));
+    }
+
+    [Fact]
+    public void RestorePutsTheFilesBackOnlyWithTheRightPassword()
+    {
+        // The archive is written by the engine's backup, as a backup group writes it.
+        string file = Path.Combine(_folder, "trace.txt");
+        File.WriteAllText(file, "trace");
+        string archive = Path.Combine(_folder, "Backup_test.bk");
+        var zipBackup = new DotNetZipBackup(new Uri(archive)) { UserDefinedPassword = "secret" };
+        zipBackup.FilesToBeSaved = new List<FileState> { new FileState(new FileInfo(file), null, null, null, false) };
+        zipBackup.RunBackup(long.MaxValue);
+        File.Delete(file);
+        var protocol = new CleanProtocol { Time = DateTime.Now, BackupFilePath = archive, HasUserDefinedPassword = true };
+        var restore = protocol.Restore();
+
+        bool badPassword = false;
+        restore.BadPassword += (sender, e) => badPassword = true;
+        restore.UserDefinedPassword = "wrong";
+        Wait(handler => restore.Finished += handler, restore.Start);
+        Assert.True(badPassword && restore.IsBadPasswordOrException);
+        Assert.False(File.Exists(file));
+
+        restore.UserDefinedPassword = "secret";
+        Wait(handler => restore.Finished += handler, restore.Start);
+        Assert.False(restore.IsBadPasswordOrException);
+        Assert.Equal("trace", File.ReadAllText(file));
+
+        restore.RestorePath = new Uri(Path.Combine(_folder, "elsewhere"));
+        Wait(handler => restore.Finished += handler, restore.Start);
+        Assert.Equal("trace", File.ReadAllText(Path.Combine(_folder, "elsewhere") + file));
+
+        protocol.DeleteBackup();
+        Assert.False(protocol.HasBackup);
+    }
+
+    [Fact]
+    public void ShippedCatalogueHoldsEveryApplicationTheProgramNames()
+    {
+        var catalogue = Search.GetAllSoftwares("WashAndGo", Log);
+        var applications = Search.GetAllApplicationsInDictionary(catalogue);
+
+        Assert.Equal("SEARCH", catalogue.ChildNodes.First().GetDisplayName(false));
+        var ids = ApplicationIdHepler.ChromeIds().Concat(ApplicationIdHepler.InternetExplorerIds()).Concat(ApplicationIdHepler.FirefoxIds())
+            .Concat(ApplicationIdHepler.OperaIds()).Concat(ApplicationIdHepler.SafariIds()).Concat(ApplicationIdHepler.OutlookIds())
+            .Concat(ApplicationIdHepler.InternetThunderbirdIds()).Concat(ApplicationIdHepler.WinMailIds()).Concat(ApplicationIdHepler.OutlookExpressIds())
+            .Concat(new[] { 634330213872374807, 634263710574893307 });
+        Assert.All(ids, id => Assert.True(applications.ContainsKey(id), id.ToString()));
+        Assert.Single(ApplicationIdHepler.GetSilverlightCookies(Log));
+    }
+}
