@@ -201,9 +201,9 @@ namespace WashAndGo
                 // Nothing happens until the main form has set Clean.
                 if (Forms.Cleaner.Main.Clean != null)
                 {
-                    // Becomes true only when the user agrees in the dialog, which runs on the UI
-                    // thread while this timer thread waits.
-                    bool clean = false;
+                    // Without AutoCleaningForce it stays true only when the user agrees in the
+                    // dialog, which runs on the UI thread while this timer thread waits.
+                    bool clean = true;
                     if (!Settings.AutoCleaningForce)
                     {
                         clean = true;

@@ -46,7 +46,7 @@ namespace WashAndGo
 		private Forms.Backupcenter m_backupCenter = new Forms.Backupcenter();
 		private Forms.Cleaning m_cleaning = new Forms.Cleaning();
 		private Forms.Tools m_tools = new Forms.Tools();
-		private Forms.Settings m_settings = new Forms.Settings();
+		private Forms.SettingsPage m_settings = new Forms.SettingsPage();
 
 		private bool m_close;
 

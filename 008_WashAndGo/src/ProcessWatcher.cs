@@ -3,7 +3,7 @@ using WashAndGo.Api.Entities;
 using WashAndGo.Api;
 using System.Timers;
 using System.Diagnostics;
-using GuiUtils.Helper;
+using static GuiUtils.Helper;
 
 namespace WashAndGo
 {

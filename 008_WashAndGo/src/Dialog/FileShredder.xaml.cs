@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls;
-using Log;
+using static WashAndGo.Log;
 using WashAndGo.Controls;
 using Microsoft.Win32;
 using System.IO;
@@ -25,9 +25,9 @@ namespace WashAndGo.Dialog
             m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = Settings.Language.GetEntry("deleteMethode.fast.title"), Text = Settings.Language.GetEntry("deleteMethode.fast.text") });
             m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = Settings.Language.GetEntry("deleteMethode.gost.title"), Text = Settings.Language.GetEntry("deleteMethode.gost.text") });
             m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = Settings.Language.GetEntry("deleteMethode.dode.title"), Text = Settings.Language.GetEntry("deleteMethode.dode.text") });
-            m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = Settings.Language.GetEntry("deleteMethode.dodece.title"), Text = Settings.Language.GetEntry("deleteMethode.dodece.text") });
             m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = Settings.Language.GetEntry("deleteMethode.bruce.schneider.title"), Text = Settings.Language.GetEntry("deleteMethode.bruce.schneider.text") });
             m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = Settings.Language.GetEntry("deleteMethode.vsitr.title"), Text = Settings.Language.GetEntry("deleteMethode.vsitr.text") });
+            m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = Settings.Language.GetEntry("deleteMethode.dodece.title"), Text = Settings.Language.GetEntry("deleteMethode.dodece.text") });
             m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = Settings.Language.GetEntry("deleteMethode.peter.gutmann.title"), Text = Settings.Language.GetEntry("deleteMethode.peter.gutmann.text") });
             m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = Settings.Language.GetEntry("deleteMethode.normal.title"), Text = Settings.Language.GetEntry("deleteMethode.normal.text") });
             

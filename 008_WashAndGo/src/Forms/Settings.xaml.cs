@@ -14,13 +14,13 @@ namespace WashAndGo.Forms
 	/// <summary>
 	/// Interaction logic for Settings.xaml
 	/// </summary>
-	public partial class Settings : UserControl
+	public partial class SettingsPage : UserControl
 	{
 		/// <summary>
 		/// This page reads from and writes to WashAndGo.Settings directly. Every change takes
 		/// effect in the handlers, and there is no separate save step.
 		/// </summary>
-		public Settings()
+		public SettingsPage()
 		{
 			this.InitializeComponent();
 
@@ -101,9 +101,9 @@ namespace WashAndGo.Forms
 				this.m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = WashAndGo.Settings.Language.GetEntry("deleteMethode.fast.title"), Text = WashAndGo.Settings.Language.GetEntry("deleteMethode.fast.text") });
 				this.m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = WashAndGo.Settings.Language.GetEntry("deleteMethode.gost.title"), Text = WashAndGo.Settings.Language.GetEntry("deleteMethode.gost.text") });
 				this.m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = WashAndGo.Settings.Language.GetEntry("deleteMethode.dode.title"), Text = WashAndGo.Settings.Language.GetEntry("deleteMethode.dode.text") });
-				this.m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = WashAndGo.Settings.Language.GetEntry("deleteMethode.dodece.title"), Text = WashAndGo.Settings.Language.GetEntry("deleteMethode.dodece.text") });
 				this.m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = WashAndGo.Settings.Language.GetEntry("deleteMethode.bruce.schneider.title"), Text = WashAndGo.Settings.Language.GetEntry("deleteMethode.bruce.schneider.text") });
 				this.m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = WashAndGo.Settings.Language.GetEntry("deleteMethode.vsitr.title"), Text = WashAndGo.Settings.Language.GetEntry("deleteMethode.vsitr.text") });
+				this.m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = WashAndGo.Settings.Language.GetEntry("deleteMethode.dodece.title"), Text = WashAndGo.Settings.Language.GetEntry("deleteMethode.dodece.text") });
 				this.m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = WashAndGo.Settings.Language.GetEntry("deleteMethode.peter.gutmann.title"), Text = WashAndGo.Settings.Language.GetEntry("deleteMethode.peter.gutmann.text") });
 				this.m_deleteMethodeComboBox.Items.Add(new DeleteMethodesItem() { Title = WashAndGo.Settings.Language.GetEntry("deleteMethode.normal.title"), Text = WashAndGo.Settings.Language.GetEntry("deleteMethode.normal.text") });
 
