@@ -106,8 +106,8 @@ namespace WashAndGo.Api
             finally
             {
                 SetRunning(false);
-                Raise(StatusChanged);
-                Raise(Finished);
+                Raise(StatusChanged, _search);
+                Raise(Finished, _search);
             }
         }
 
@@ -115,28 +115,12 @@ namespace WashAndGo.Api
         {
             Interlocked.Exchange(ref _bytesCount, (long)e.BytesCount);
             Interlocked.Exchange(ref _currentBytesOffset, (long)e.BytesProcessed);
-            Raise(StatusChanged);
+            Raise(StatusChanged, _search);
         }
 
         public Cleaner CreateClean(Shredder.Shredder.DeleteMethods deleteMethod, ProtocolsType protocolsType, bool isGerman)
         {
             return new Cleaner(_search, this, deleteMethod, protocolsType, isGerman);
-        }
-
-        private void Raise(EventHandler handler)
-        {
-            if (handler == null)
-            {
-                return;
-            }
-            try
-            {
-                handler(this, EventArgs.Empty);
-            }
-            catch (Exception ex)
-            {
-                _search.LogException("Event handler failed.", ex);
-            }
         }
     }
 }

@@ -83,7 +83,7 @@ namespace WashAndGo.Api
                         .Where(state => !Search.IsIgnored(state, ignored)).Distinct().ToList();
                     // The engine's delete group removes files and directories only.
                     TracesToBeDeletedCount = cleaned.OfType<IDeletableState>().Count();
-                    Raise(StatusChanged);
+                    Raise(StatusChanged, _search);
                     performer.DeletingData += DeletingData;
                     try
                     {
@@ -102,7 +102,7 @@ namespace WashAndGo.Api
             finally
             {
                 IsCreatingProtocol = true;
-                Raise(StatusChanged);
+                Raise(StatusChanged, _search);
                 try
                 {
                     _protocol = CreateProtocol(cleaned);
@@ -113,15 +113,15 @@ namespace WashAndGo.Api
                 }
                 IsCreatingProtocol = false;
                 SetRunning(false);
-                Raise(StatusChanged);
-                Raise(Finished);
+                Raise(StatusChanged, _search);
+                Raise(Finished, _search);
             }
         }
 
         private void DeletingData(object sender, EventArgs e)
         {
             Interlocked.Increment(ref _currentOffset);
-            Raise(StatusChanged);
+            Raise(StatusChanged, _search);
         }
 
         /// <summary>
@@ -197,22 +197,6 @@ namespace WashAndGo.Api
         public void DeleteNotDeletedFilesOnRestart()
         {
             FileCleaner.CleanFiles(NotDeletedFiles);
-        }
-
-        private void Raise(EventHandler handler)
-        {
-            if (handler == null)
-            {
-                return;
-            }
-            try
-            {
-                handler(this, EventArgs.Empty);
-            }
-            catch (Exception ex)
-            {
-                _search.LogException("Event handler failed.", ex);
-            }
         }
     }
 }

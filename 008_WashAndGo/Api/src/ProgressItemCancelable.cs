@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace WashAndGo.Api
@@ -22,6 +23,25 @@ namespace WashAndGo.Api
             foreach (var item in items)
             {
                 item.Cancel();
+            }
+        }
+
+        /// <summary>
+        /// Raises one of the job's events; a handler that fails is logged, not passed on.
+        /// </summary>
+        protected void Raise(EventHandler handler, Search search)
+        {
+            if (handler == null)
+            {
+                return;
+            }
+            try
+            {
+                handler(this, EventArgs.Empty);
+            }
+            catch (Exception ex)
+            {
+                search.LogException("Event handler failed.", ex);
             }
         }
 

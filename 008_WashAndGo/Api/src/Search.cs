@@ -154,8 +154,8 @@ namespace WashAndGo.Api
 
         private void Run()
         {
-            Raise(Started);
-            _statusTimer = new Timer(o => Raise(StatusChanged), null, STATUS_INTERVAL, STATUS_INTERVAL);
+            Raise(Started, this);
+            _statusTimer = new Timer(o => Raise(StatusChanged, this), null, STATUS_INTERVAL, STATUS_INTERVAL);
             try
             {
                 var catalogue = Catalogue.Get(_appName);
@@ -176,7 +176,7 @@ namespace WashAndGo.Api
                 performer.RegistryKeyStateCreated += state => Interlocked.Increment(ref _traces);
                 _performer = performer;
                 IsInitialized = true;
-                Raise(StatusChanged);
+                Raise(StatusChanged, this);
 
                 performer.Execute(ShredderLock);
 
@@ -210,8 +210,8 @@ namespace WashAndGo.Api
                     Status = StatusTypes.Done;
                 }
                 SetRunning(false);
-                Raise(StatusChanged);
-                Raise(Finished);
+                Raise(StatusChanged, this);
+                Raise(Finished, this);
             }
         }
 
@@ -313,22 +313,6 @@ namespace WashAndGo.Api
             if (ErrorHandler != null)
             {
                 ErrorHandler.LogException(message, ex);
-            }
-        }
-
-        private void Raise(EventHandler handler)
-        {
-            if (handler == null)
-            {
-                return;
-            }
-            try
-            {
-                handler(this, EventArgs.Empty);
-            }
-            catch (Exception ex)
-            {
-                LogException("Event handler failed.", ex);
             }
         }
     }
