@@ -100,6 +100,28 @@ namespace ChuckCore.Tests
         }
 
         [Fact]
+        public void DeleteGroupShredsWithTheChosenMethodAndSparesFilesWhoseContentIsRewritten()
+        {
+            var deleted = new CGroup("deleted", null);
+            var tmpPattern = new CFilePattern("tmp", new List<CDirectoryPattern>(), new List<string> { "*.tmp" });
+            var txtPattern = new CFilePattern("txt", new List<CDirectoryPattern>(), new List<string> { "*.txt" });
+            var contentPattern = new CFileContentPattern("secret", txtPattern, "secret", "", false, Action.REPLACE_REGEXES, 0, RegexFileInterpreterType.REGULAR_EXPRESSION);
+            var performer = Load(Group("delete", Action.DELETE, deleted, tmpPattern, txtPattern), deleted, tmpPattern, txtPattern, contentPattern);
+            var shredded = MakeFile("a.tmp");
+            var rewritten = MakeFile("b.txt", "secret");
+            var group = Named(performer, "delete");
+            group.States.Add(new FileState(new FileInfo(shredded), null, null, performer.Patterns.OfType<CFilePattern>().First(), false));
+            var txtState = new FileState(new FileInfo(rewritten), null, null, performer.Patterns.OfType<CFilePattern>().Last(), false);
+            group.States.Add(txtState);
+            group.States.Add(new FileContentState(performer.Patterns.OfType<CFileContentPattern>().Single(), txtState, 1, 6));
+
+            performer.ExecuteGroupWithName(new object(), "delete", global::Shredder.Shredder.DeleteMethods.FAST);
+
+            Assert.False(File.Exists(shredded));
+            Assert.True(File.Exists(rewritten));
+        }
+
+        [Fact]
         public void BackupGroupZipsItsFilesAndMovesThemToTheSuccessGroup()
         {
             var saved = new CGroup("saved", null);
