@@ -191,6 +191,14 @@ namespace ChuckCore.Tests
         }
 
         [Fact]
+        public void EveryHiveIsKnownByItsRegistryName()
+        {
+            Assert.Equal("HKEY_USERS", RegistryHives.GetRegistryHiveName(Registry.Users));
+            Assert.True(RegistryHives.StringIsRegistyKey(@"HKEY_USERS\.DEFAULT"));
+            Assert.False(RegistryHives.StringIsRegistyKey(@"C:\Users"));
+        }
+
+        [Fact]
         public void BrokenDescriptionFileIsRejected()
         {
             var path = MakeFile("broken.xml", "<ArrayOfCPattern><CPattern");
