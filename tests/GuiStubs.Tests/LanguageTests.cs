@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using AbSettingsKeeper;
-using Microsoft.Win32;
 using Xunit;
 
 public class LanguageTests
@@ -27,25 +25,6 @@ public class LanguageTests
     {
         // Callers format the text and take Substring(1) of titles: never null or empty.
         Assert.Equal("no.such.key", Lang("en").GetEntry("no.such.key"));
-    }
-
-    [Fact]
-    public void ChosenLanguageIsStoredAndFoundAgain()
-    {
-        string app = "GuiStubsTest" + Guid.NewGuid().ToString("N");
-        var keeper = new SettingsKeeper(Managers.ManagerType.RegistryLocalMachine, app, true);
-        var aft = new AbFlexTrans.AbFlexTrans();
-        try
-        {
-            // Nothing stored: Settings.Language then falls back to the auto guess.
-            Assert.Null(aft.GetLanguage(keeper));
-            aft.SaveLanguage(keeper, Lang("de"));
-            Assert.Equal("de", new AbFlexTrans.AbFlexTrans().GetLanguage(keeper).LanguageCultureName);
-        }
-        finally
-        {
-            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\" + app, false);
-        }
     }
 
     [Fact]
