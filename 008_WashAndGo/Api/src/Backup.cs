@@ -70,11 +70,7 @@ namespace WashAndGo.Api
 
         public override void Cancel()
         {
-            var performer = _search.Performer;
-            if (performer != null)
-            {
-                performer.Abort();
-            }
+            _search.AbortPerformer();
         }
 
         private void Run()

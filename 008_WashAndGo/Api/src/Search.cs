@@ -145,8 +145,19 @@ namespace WashAndGo.Api
 
         public override void Cancel()
         {
+            if (Status == StatusTypes.Running)
+            {
+                AbortPerformer();
+            }
+        }
+
+        /// <summary>
+        /// Stops the engine's current scan, backup or clean.
+        /// </summary>
+        internal void AbortPerformer()
+        {
             var performer = _performer;
-            if (performer != null && Status == StatusTypes.Running)
+            if (performer != null)
             {
                 performer.Abort();
             }
