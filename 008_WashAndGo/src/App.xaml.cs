@@ -65,11 +65,8 @@ namespace WashAndGo
             Log.InitLogging(typeof(App));
             Api.Backup.DefaultBackupFolder = Settings.BackupFolder;
 
+            // Started by MainWindow once its licence checks have passed.
             BackgroundCleaner = new BackgroundCleaner();
-            if (Settings.AutoCleaning == Settings.AutoClean.InBackground)
-            {
-                BackgroundCleaner.Start();
-            }
 
             new MainWindow().Show();
         }

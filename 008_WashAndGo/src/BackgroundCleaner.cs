@@ -154,21 +154,25 @@ namespace WashAndGo
                                     }
                                 };
 
+                            bool clean = true;
                             if (!Settings.AutoCleaningForce)
                             {
                                 // Invoke blocks this worker until the question on the UI thread is
                                 // closed, so the search starts only after that.
                                 System.Windows.Application.Current.Dispatcher.Invoke(new ThreadStart(() =>
                                     {
-                                        ForceClean.Ask(string.Format(Settings.Language.GetEntry("msg.want.to.clean.programs"), GuiUtils.Helper.ListToText(apps.ToArray())));
+                                        clean = ForceClean.Ask(string.Format(Settings.Language.GetEntry("msg.want.to.clean.programs"), GuiUtils.Helper.ListToText(apps.ToArray())));
                                     }));
                             }
 
-                            search.Start();
-
-                            if (Settings.ShowBalloonTips)
+                            if (clean)
                             {
-                                App.TrayIcon.ShowBalloonTip((int)TimeSpan.FromSeconds(30).TotalMilliseconds, Settings.Language.GetEntry("msgtitle.trashpolice"), string.Format(Settings.Language.GetEntry("msg.cleaning.program"), GuiUtils.Helper.ListToText(apps.ToArray())), System.Windows.Forms.ToolTipIcon.Info);
+                                search.Start();
+
+                                if (Settings.ShowBalloonTips)
+                                {
+                                    App.TrayIcon.ShowBalloonTip((int)TimeSpan.FromSeconds(30).TotalMilliseconds, Settings.Language.GetEntry("msgtitle.trashpolice"), string.Format(Settings.Language.GetEntry("msg.cleaning.program"), GuiUtils.Helper.ListToText(apps.ToArray())), System.Windows.Forms.ToolTipIcon.Info);
+                                }
                             }
                         }
                     }

@@ -313,7 +313,9 @@ namespace WashAndGo
 			{
 				if (!AbWpfRegistration.AbWpfRegistration.ShowRegistrationDialogIfNecessary(Settings.Language, Settings.SettingsKeeper, affiliate, "WashAndGo", false, false, null, null))
 				{
-					// Close does not leave this handler, so the checks below still run.
+					// Close does not leave this handler, so the checks below still run. A failed
+					// check closes for real, also in background mode, and skips the start below.
+					m_close = true;
 					Close();
 				}
 			}
@@ -321,11 +323,17 @@ namespace WashAndGo
 
 			if (App.LicenseType == LicenseKeyType.Affiliate && !Dialog.BuyForm.Check())
 			{ 
+				m_close = true;
 				Close(); 
 			}
 
-			else
+			else if (!m_close)
 			{
+				if (Settings.AutoCleaning == Settings.AutoClean.InBackground)
+				{
+					App.BackgroundCleaner.Start();
+				}
+
 				Assembly32Or64Checker checkResult = new Assembly32Or64Checker();
 				checkResult.ReplaceSqliteDllIfNeeded("System.Data.SQLite.DLL",false);
 				checkResult.ReplaceSqliteDllIfNeeded("Sqlite3.dll",false);
@@ -553,7 +561,7 @@ namespace WashAndGo
 		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
 		{
 			// In background mode closing only hides the window to the tray, unless the tray menu's
-			// close set m_close.
+			// close or a failed licence check set m_close.
 			if (Settings.AutoCleaning == Settings.AutoClean.InBackground && !m_close)
 			{
 				if (Settings.ShowBalloonTips)

@@ -101,7 +101,7 @@ namespace WashAndGo
             m_searchStatus.Files = m_search.NumberOfFilesAndDirsAndRegisryKeysToBeDeletedOrChanged.ToString("N0", CultureInfo.CurrentCulture);
             m_searchStatus.Size = m_search.SizeOfAllTracesThatWillBeDeletedPermanently.ToString("N0", CultureInfo.CurrentCulture);
 
-            if (m_search.Status == StatusTypes.Paused)
+            if (m_search.Status == StatusTypes.Paused || m_search.Status == StatusTypes.Done)
             {
                 m_output.CurrentStatus = Controls.Status.StatusTypes.Ready;
                 m_searchStatus.IsRunning = false;

@@ -230,7 +230,9 @@ BOOL WINAPI StartShredderFiles(DeletedCallback onDeleted, ProgressCallback onPro
     pthread_mutex_lock(&list_lock);
     j->count = queued_count;
     j->files = malloc((queued_count ? queued_count : 1) * sizeof(WCHAR *));
-    for (int i = 0; i < queued_count; i++) j->files[i] = wdup(queued[i]);
+    /* The run takes the queue, so the next run holds only the paths added after this one. */
+    for (int i = 0; i < queued_count; i++) j->files[i] = queued[i];
+    queued_count = 0;
     j->method = cur_method;
     j->data = cur_data;
     j->final_pass = cur_final;

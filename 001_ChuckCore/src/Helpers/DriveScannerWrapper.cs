@@ -243,11 +243,25 @@ namespace ChuckCore.Helpers
         }
 
         /// <summary>
-        /// A directory given without drive ("\dir" or "dir") lies on the given drive.
+        /// A directory given without drive ("\dir" or "dir") lies on the given drive. A ".." part,
+        /// as an expanded %locallow% holds, takes away the folder before it.
         /// </summary>
         private static string GetFullDirectory(char driveLetter, string directory)
         {
-            return directory.Length > 1 && directory[1] == ':' ? directory : GetRoot(driveLetter) + directory.TrimStart('\\');
+            var full = directory.Length > 1 && directory[1] == ':' ? directory : GetRoot(driveLetter) + directory.TrimStart('\\');
+            var parts = new List<string>();
+            foreach (var part in full.Split('\\'))
+            {
+                if (part == ".." && parts.Count > 1)
+                {
+                    parts.RemoveAt(parts.Count - 1);
+                }
+                else
+                {
+                    parts.Add(part);
+                }
+            }
+            return string.Join(@"\", parts);
         }
 
         /// <summary>

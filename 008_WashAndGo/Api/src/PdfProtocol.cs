@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using PdfSharp.Fonts;
 using ZalsaNix;
 
 namespace WashAndGo.Api
 {
     /// <summary>
-    /// Writes the lines of a protocol as a PDF file through ZalsaNix, a new page whenever one is
-    /// full.
+    /// Writes the lines of a protocol as a PDF file through ZalsaNix, wrapped to the page width, a
+    /// new page whenever one is full.
     /// </summary>
     internal static class PdfProtocol
     {
@@ -23,15 +24,9 @@ namespace WashAndGo.Api
         public static void Write(IEnumerable<string> lines, string pdfFile)
         {
             var file = new File();
-            var page = new ContentPage(file);
-            foreach (string line in lines)
-            {
-                if (!page.AddLine(line))
-                {
-                    page = new ContentPage(file);
-                    page.AddLine(line);
-                }
-            }
+            // TreeLine wraps each line to the page width before placing its rows, so every row
+            // gets a place.
+            TreeLine.AddToFile(lines.Select(line => new TreeLine { Text = line }).ToList(), () => new ContentPage(file));
             file.Create().Save(pdfFile);
         }
     }

@@ -232,8 +232,10 @@ namespace ChuckCore.Perform.BackupTool
                                 zip1.Save(_backupDestinatioUri.LocalPath);
                                 // This blocks until Saving_Completed has set the event. The event
                                 // is created unsignalled just before the handlers are attached, so
-                                // an earlier run cannot release this wait.
-                                _areZipCompleted.WaitOne();
+                                // an earlier run cannot release this wait. A save cancelled after
+                                // Abort raises no Saving_Completed, so it is not waited for.
+                                if (!_abort)
+                                    _areZipCompleted.WaitOne();
                             }
                             catch (DirectoryNotFoundException ex)
                             {
