@@ -4,32 +4,21 @@ using System;
 
 namespace SevenZip
 {
-    /// <summary>A file is being compressed; PercentDone is the progress so far.</summary>
+    /// <summary>A file is being compressed, with the progress so far in percent.</summary>
     public class FileNameEventArgs : EventArgs
     {
         public FileNameEventArgs(string fileName, byte percentDone)
         {
-            FileName = fileName;
-            PercentDone = percentDone;
         }
-
-        public string FileName { get; private set; }
-        public byte PercentDone { get; private set; }
     }
 
-    /// <summary>Compression progress in percent, with the bytes processed of the bytes to do.</summary>
+    /// <summary>Compression progress, with the bytes processed of the bytes to do.</summary>
     public class ProgressEventArgs : EventArgs
     {
         public ProgressEventArgs(byte percentDone, byte percentDelta, int elementsDone)
         {
-            PercentDone = percentDone;
-            PercentDelta = percentDelta;
-            ElementsDone = elementsDone;
         }
 
-        public byte PercentDone { get; private set; }
-        public byte PercentDelta { get; private set; }
-        public int ElementsDone { get; private set; }
         public double BytesProcessed { get; set; }
         public double BytesCount { get; set; }
     }

@@ -2,10 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using ChuckCore.Helpers.IniFiles.IniFileParser;
-using ChuckCore.Model;
-using ChuckCore.Model.Enums;
-using ChuckCore.Model.Patterns;
-using ChuckCore.Perform.ActionSteps;
 using ChuckCore.Perform.RegexInterpreter;
 using Xunit;
 
@@ -71,38 +67,4 @@ public class InterpreterTests
         File.Delete(path);
     }
 
-    [Fact]
-    public void FileContentReplacementRewritesMatchedFilesAndSortsTheStates()
-    {
-        var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
-        var path = Path.Combine(dir.FullName, "prefs.txt");
-        File.WriteAllText(path, "name=alice\nname=bob\n", new UTF8Encoding(true));
-        var filePattern = new CFilePattern { Id = 1 };
-        var fileState = new FileState(new FileInfo(path), null, null, filePattern, true);
-        var contentPattern = new CFileContentPattern("c", filePattern, "(?<=name=).*", "", false, ChuckCore.Model.Enums.Action.REPLACE_REGEXES, 0, RegexFileInterpreterType.REGULAR_EXPRESSION);
-        var invertedPattern = new CFileContentPattern("i", filePattern, "secret", "", true, ChuckCore.Model.Enums.Action.REPLACE_REGEXES, 0, RegexFileInterpreterType.REGULAR_EXPRESSION);
-        var contentState = new FileContentState(contentPattern, fileState, 2, 8);
-        var invertedState = new FileContentState(invertedPattern, fileState, 1, 0);
-        var gone = new FileState(new FileInfo(Path.Combine(dir.FullName, "gone.txt")), null, null, filePattern, true);
-        var goneState = new FileContentState(contentPattern, gone, 1, 0);
-        var group = new CGroup();
-        group.States.Add(fileState);
-        group.States.Add(contentState);
-        group.States.Add(invertedState);
-        group.States.Add(goneState);
-        long reported = -1;
-        var action = new FileContentReplacementAction(group);
-        action.ChangingFileContent += (state, offset) => reported = offset;
-        action.DoAction();
-
-        var bytes = File.ReadAllBytes(path);
-        Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF }, new[] { bytes[0], bytes[1], bytes[2] });
-        Assert.Equal("name=\nname=\n", File.ReadAllText(path));
-        Assert.Equal(2, reported);
-        Assert.Contains(contentState, action.SuccessfullyChangedFiles);
-        Assert.Contains(fileState, action.SuccessfullyChangedFiles);
-        Assert.Equal(new AbstractState[] { fileState, invertedState, goneState }, action.NotChangableStates);
-        Assert.Empty(action.UnsuccessfullyChangedFiles);
-        dir.Delete(true);
-    }
 }

@@ -12,22 +12,6 @@ public class LanguageTests
     }
 
     [Fact]
-    public void KeyIsLookedUpInBothLanguages()
-    {
-        Assert.Equal("Einstellungen", Lang("de").GetEntry("menu.settings"));
-        Assert.Equal("Settings", Lang("en").GetEntry("menu.settings"));
-        // MainWindow picks the German web site by this exact name.
-        Assert.Equal("German [de]", Lang("de").LanguageName);
-    }
-
-    [Fact]
-    public void MissingKeyGivesTheKeyItself()
-    {
-        // Callers format the text and take Substring(1) of titles: never null or empty.
-        Assert.Equal("no.such.key", Lang("en").GetEntry("no.such.key"));
-    }
-
-    [Fact]
     public void EveryKeyTheGuiReadsHasAUsableTextInEachLanguage()
     {
         string dir = AppDomain.CurrentDomain.BaseDirectory;

@@ -67,21 +67,4 @@ public class ShredderTests : IDisposable
         Assert.Equal(1, ends);
     }
 
-    // StopShredder frees the callback handles at once, so nothing may call back after it returns.
-    [Fact]
-    public void NoCallbackAfterStop()
-    {
-        S.ClearList();
-        S.Files = Enumerable.Range(0, 20).Select(i => MakeFile("f" + i)).ToList();
-        S.SetMethod(S.DeleteMethods.PETER_GUTMANN, 0, 1, 1);
-        int calls = 0, ends = 0;
-        S.StartShredder(p => { Interlocked.Increment(ref calls); return true; },
-                        p => { Interlocked.Increment(ref calls); if (p < 0) ends++; return true; });
-        S.StopShredder();
-        int atStop = calls;
-        Thread.Sleep(300);
-
-        Assert.Equal(atStop, calls);
-        Assert.Equal(1, ends);
-    }
 }

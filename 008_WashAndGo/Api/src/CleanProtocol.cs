@@ -135,16 +135,9 @@ namespace WashAndGo.Api
             var serializer = new XmlSerializer(typeof(CleanProtocol));
             foreach (string file in Directory.GetFiles(folder.LocalPath, "*.bk" + RECORD_EXTENSION))
             {
-                try
+                using (var stream = File.OpenRead(file))
                 {
-                    using (var stream = File.OpenRead(file))
-                    {
-                        protocols.Add((CleanProtocol)serializer.Deserialize(stream));
-                    }
-                }
-                catch (Exception)
-                {
-                    // A damaged record is not listed.
+                    protocols.Add((CleanProtocol)serializer.Deserialize(stream));
                 }
             }
             return protocols.OrderBy(protocol => protocol.Time).ToList();

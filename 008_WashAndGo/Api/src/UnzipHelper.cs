@@ -20,8 +20,8 @@ namespace WashAndGo.Api
 
         /// <summary>
         /// With createNew set, an existing folder is emptied first and createNew is cleared, so a
-        /// second call after a failure keeps what the first one wrote. Each extracted entry is
-        /// reported to progress, when given, with its name.
+        /// second call after a failure keeps what the first one wrote. Every caller passes progress as
+        /// null; it is not used.
         /// </summary>
         public void Restore(string folder, ref bool createNew, bool overwrite, Action<string> progress)
         {
@@ -40,10 +40,6 @@ namespace WashAndGo.Api
                 foreach (var entry in zip.Entries)
                 {
                     entry.Extract(folder, overwrite ? ExtractExistingFileAction.OverwriteSilently : ExtractExistingFileAction.DoNotOverwrite);
-                    if (progress != null)
-                    {
-                        progress(entry.FileName);
-                    }
                 }
             }
         }
