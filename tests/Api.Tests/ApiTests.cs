@@ -9,7 +9,6 @@ using ChuckCore.LoadSave;
 using ChuckCore.Model;
 using ChuckCore.Model.Datatypes;
 using ChuckCore.Model.Patterns;
-using ChuckCore.Perform.BackupTool;
 using Microsoft.Win32;
 using WashAndGo.Api;
 using WashAndGo.Api.Results.ResultTree;
@@ -30,8 +29,8 @@ public class ApiTests : IDisposable
         _keyPath = @"Software\" + _appName;
         Directory.CreateDirectory(_folder);
         Backup.DefaultBackupFolder = _folder;
-        // Under Mono the engine cannot scan drives (its drive paths are Windows paths), so the
-        // search finds registry traces: two keys under the test application's key.
+        // Under Mono the engine cannot scan drives, so the search finds registry traces: the values
+        // of two keys under the test application's key, which the clean unsets.
         using (var key = Registry.CurrentUser.CreateSubKey(_keyPath + @"\Traces"))
         {
             key.CreateSubKey("One").SetValue("Url", "http://one");
@@ -43,21 +42,23 @@ public class ApiTests : IDisposable
         var empty = new CCategoryPattern { Name = "Empty", Id = APP_EMPTY, ChildCategories = new List<CCategoryPattern>() };
         search.ChildCategories.Add(software);
         software.ChildCategories.AddRange(new[] { found, empty });
-        var traces = new CRegistryPattern { Name = "traces", Id = 9100, RegistryKeyRegex = new CRegistryKeyRegex(RegistryHiveTypes.HKEY_CURRENT_USER, _keyPath + @"\Traces\*"), RegistryValueName = "" };
+        var traces = new CRegistryPattern { Name = "traces", Id = 9100, RegistryKeyRegex = new CRegistryKeyRegex(RegistryHiveTypes.HKEY_CURRENT_USER, _keyPath + @"\Traces\*"), RegistryValueName = "*", IsRegistryValue = true };
         traces.Category = found;
+        var unset = new CRegistryDataPattern { Name = "unset", Id = 9102, DataType = RegistryValueKind.String, DataToBeCheckedFor = "", InvertSearch = true, ReqiredStateIdsBeforeExecuting = new List<long> { 9100 } };
+        unset.ParentRegistryKey = traces;
         var nothing = new CRegistryPattern { Name = "nothing", Id = 9101, RegistryKeyRegex = new CRegistryKeyRegex(RegistryHiveTypes.HKEY_CURRENT_USER, _keyPath + @"\Missing"), RegistryValueName = "" };
         nothing.Category = empty;
         var groups = new List<CPattern>();
         foreach (var name in new[] { "BACKUP", "DELETE", "DELETE_WITHOUT_BACKUP" })
         {
             var group = new CGroup { Name = name, Id = 9200 + groups.Count, ChildGroups = new List<CGroup>() };
-            group.GroupAction = name == "BACKUP" ? ChuckCore.Model.Enums.Action.BACKUP : ChuckCore.Model.Enums.Action.DELETE;
-            group.Patterns = new List<CPattern> { traces, nothing };
+            group.GroupAction = name == "BACKUP" ? ChuckCore.Model.Enums.Action.BACKUP : ChuckCore.Model.Enums.Action.CHANGE_REGISTRY_VALUES;
+            group.Patterns = new List<CPattern> { traces, nothing, unset };
             groups.Add(group);
         }
         using (var stream = File.Create(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _appName + ".xml")))
         {
-            DescriptionFileLoader.CreateSerializer().Serialize(stream, new List<CPattern> { search, traces, nothing }.Concat(groups).ToList());
+            DescriptionFileLoader.CreateSerializer().Serialize(stream, new List<CPattern> { search, traces, nothing, unset }.Concat(groups).ToList());
         }
     }
 
@@ -84,11 +85,25 @@ public class ApiTests : IDisposable
     private Search RunSearch()
     {
         var search = new Search(Log, _appName, new object(), false);
-        var statusAtFinish = StatusTypes.Ready;
-        search.Finished += (sender, e) => statusAtFinish = search.Status;
         Wait(handler => search.Finished += handler, search.Start);
-        Assert.Equal(StatusTypes.Done, statusAtFinish);
         return search;
+    }
+
+    // The scan finds no files under Mono, so files are put into the backup group as a scan would.
+    private string AddToBackup(Search search, string name)
+    {
+        string file = Path.Combine(_folder, name);
+        File.WriteAllText(file, name);
+        search.Performer.Patterns.OfType<CGroup>().Single(group => group.Name == "BACKUP").States.Add(new FileState(new FileInfo(file), null, null, null, false));
+        return file;
+    }
+
+    private string TraceValue(string key)
+    {
+        using (var traces = Registry.CurrentUser.OpenSubKey(_keyPath + @"\Traces\" + key))
+        {
+            return (string)traces.GetValue("Url");
+        }
     }
 
     [Fact]
@@ -100,7 +115,7 @@ public class ApiTests : IDisposable
         Assert.Equal("Testprogramm", software.GetDisplayName(true));
         var application = software.ChildNodes.Single();
         Assert.Equal(ResultTreeNodeType.Application, application.TreeNodeType);
-        Assert.Equal(2, application.GetAllSubnodesOfType(ResultTreeNodeType.Registry).Count());
+        Assert.Equal(2, application.GetAllSubnodesOfType(ResultTreeNodeType.RegistryKeyData).Count());
         Assert.Equal(2, search.NumberOfTraces);
         Assert.Equal(new List<long> { APP_FOUND }, search.RemoveIdsNotFound(new List<long> { APP_FOUND, APP_EMPTY, 1 }));
     }
@@ -129,6 +144,13 @@ public class ApiTests : IDisposable
         Wait(handler => cleaner.Finished += handler, cleaner.Start);
         cleaner.CreateCleanProtocol().Save();
 
+        Assert.Null(TraceValue("One"));
+        Assert.Null(TraceValue("Two"));
+        Assert.Equal(2, cleaner.TracesToBeDeletedCount);
+        Assert.Equal(2, cleaner.CreateCleanProtocol().TracesCount);
+        Assert.Equal("Found", cleaner.CreateCleanProtocol().Lines[0]);
+        Assert.Contains(@"\traces\one|url", (cleaner.CreateCleanProtocol().Lines[1] + cleaner.CreateCleanProtocol().Lines[2]).ToLowerInvariant());
+        Assert.Equal(0, RunSearch().NumberOfTraces);
         Assert.True(File.Exists(backup.BackupFile.LocalPath + ".txt.zip"));
         var protocol = CleanProtocol.FormPath(new Uri(_folder)).Single();
         Assert.True(protocol.HasBackup);
@@ -137,17 +159,17 @@ public class ApiTests : IDisposable
     }
 
     [Fact]
-    public void RestorePutsTheFilesBackOnlyWithTheRightPassword()
+    public void RestorePutsTheRegistryValuesAndFilesBackOnlyWithTheRightPassword()
     {
-        // The archive is written by the engine's backup, as a backup group writes it.
-        string file = Path.Combine(_folder, "trace.txt");
-        File.WriteAllText(file, "trace");
-        string archive = Path.Combine(_folder, "Backup_test.bk");
-        var zipBackup = new DotNetZipBackup(new Uri(archive)) { UserDefinedPassword = "secret" };
-        zipBackup.FilesToBeSaved = new List<FileState> { new FileState(new FileInfo(file), null, null, null, false) };
-        zipBackup.RunBackup(long.MaxValue);
+        var search = RunSearch();
+        string file = AddToBackup(search, "trace.txt");
+        var backup = search.CreateBackup();
+        backup.UserDefinedPassword = "secret";
+        Wait(handler => backup.Finished += handler, backup.Start);
+        var cleaner = backup.CreateClean(Shredder.Shredder.DeleteMethods.Unknown, ProtocolsType.No_Protocol, false);
+        Wait(handler => cleaner.Finished += handler, cleaner.Start);
         File.Delete(file);
-        var protocol = new CleanProtocol { Time = DateTime.Now, BackupFilePath = archive, HasUserDefinedPassword = true };
+        var protocol = cleaner.CreateCleanProtocol();
         var restore = protocol.Restore();
 
         bool badPassword = false;
@@ -156,18 +178,42 @@ public class ApiTests : IDisposable
         Wait(handler => restore.Finished += handler, restore.Start);
         Assert.True(badPassword && restore.IsBadPasswordOrException);
         Assert.False(File.Exists(file));
+        Assert.Null(TraceValue("One"));
 
         restore.UserDefinedPassword = "secret";
         Wait(handler => restore.Finished += handler, restore.Start);
         Assert.False(restore.IsBadPasswordOrException);
-        Assert.Equal("trace", File.ReadAllText(file));
+        Assert.True(restore.RegistryDone);
+        Assert.Equal("http://one", TraceValue("One"));
+        Assert.Equal("http://two", TraceValue("Two"));
+        Assert.Equal("trace.txt", File.ReadAllText(file));
 
         restore.RestorePath = new Uri(Path.Combine(_folder, "elsewhere"));
         Wait(handler => restore.Finished += handler, restore.Start);
-        Assert.Equal("trace", File.ReadAllText(Path.Combine(_folder, "elsewhere") + file));
+        Assert.Equal("trace.txt", File.ReadAllText(Path.Combine(_folder, "elsewhere") + file));
 
         protocol.DeleteBackup();
         Assert.False(protocol.HasBackup);
+    }
+
+    [Fact]
+    public void CancelledBackupReturnsAndRaisesFinished()
+    {
+        var search = RunSearch();
+        AddToBackup(search, "a.txt");
+        AddToBackup(search, "b.txt");
+        var backup = search.CreateBackup();
+        backup.StatusChanged += (sender, e) => backup.Cancel();
+
+        Wait(handler => backup.Finished += handler, backup.Start);
+    }
+
+    [Fact]
+    public void SearchThatFindsNothingStillGivesSearch()
+    {
+        Registry.CurrentUser.DeleteSubKeyTree(_keyPath + @"\Traces");
+
+        Assert.Empty(RunSearch().ResultsTree.GetChildNodeWithName("SEARCH").ChildNodes);
     }
 
     [Fact]

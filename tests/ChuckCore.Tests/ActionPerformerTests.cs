@@ -10,6 +10,7 @@ using ChuckCore.Model.Datatypes;
 using ChuckCore.Model.Enums;
 using ChuckCore.Model.Patterns;
 using ChuckCore.Perform;
+using ChuckCore.Perform.StateFactories;
 using Ionic.Zip;
 using Microsoft.Win32;
 using Xunit;
@@ -188,6 +189,57 @@ namespace ChuckCore.Tests
             {
                 Registry.CurrentUser.DeleteSubKeyTree(keyPath);
             }
+        }
+
+        [Fact]
+        public void ShippedMailPatternsEmptyTheChosenThunderbirdBoxes()
+        {
+            // Roaming ApplicationData is $XDG_CONFIG_HOME under Mono; the mail cleaner joins its
+            // Windows paths with '\', which are plain characters in file names here.
+            var appData = Path.Combine(_dir, "cfg");
+            Directory.CreateDirectory(appData);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+            var ini = "[Profile0]\nName=default\nIsRelative=1\nPath=Profiles/x.default\nDefault=1\n";
+            var profiles = Path.Combine(appData, @"Thunderbird\Profiles.ini");
+            File.WriteAllText(profiles, ini);
+            File.WriteAllText(Path.Combine(_dir, @"cfg\Thunderbird\Profiles.ini"), ini);
+            var box = Directory.CreateDirectory(Path.Combine(_dir, @"cfg\Thunderbird", @"Profiles\x.default\Mail\", "Local Folders")).FullName;
+            var mail = "From - Mon\nMessage-ID: <{0}@x>\nSubject: s\n\nbody\n";
+            File.WriteAllText(Path.Combine(box, "Sent"), string.Format(mail, 1) + string.Format(mail, 2));
+            File.WriteAllText(Path.Combine(box, "Junk"), string.Format(mail, 3));
+            File.WriteAllText(Path.Combine(box, "Trash"), string.Format(mail, 4));
+            var shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WashAndGo.xml");
+            var performer = new ActionPerformer(Log, shipped, "WashAndGo") { InvokeEventsSynchronus = true };
+            performer.Execute(new object());
+
+            // The scan's file stage finds nothing under Mono, so profiles.ini is given to the content
+            // scan as the file scan finds it, and its states go into the groups as Execute puts them.
+            var states = new List<FileContentState>();
+            foreach (var pattern in performer.Patterns.OfType<CFileContentPattern>().Where(p => p.RegexType == RegexFileInterpreterType.EMAIL_THUNDERBIRD_CLEANER))
+            {
+                var file = new FileState(new FileInfo(profiles), null, null, pattern.ParentFilePattern, true) { IsFileContentPatternExisting = true };
+                var factory = new FileContentStateFactory(pattern, new List<FileState> { file });
+                factory.ExecuteScanForPattern();
+                states.AddRange(factory.States);
+            }
+            var categories = states.Select(state => ((CFileContentPattern)state.Pattern).ParentFilePattern.ParentDirectories.Single().Category).ToList();
+            Assert.Equal(new[] { "Sent and junk e-mail|Gesendete und Junk-E-Mails", "Deleted e-mail|Gelöschte E-Mails" }, categories.Select(category => category.Name));
+            Assert.Equal(new long[] { 3, 1 }, states.Select(state => state.NumberOfCountableEntries));
+            foreach (var group in performer.Patterns.OfType<CGroup>().Where(group => group.Name == "DELETE_WITHOUT_BACKUP"))
+            {
+                foreach (var state in states.Where(state => group.Patterns.Contains(state.Pattern)))
+                {
+                    group.States.Add(state);
+                }
+            }
+
+            // The trash category is left out of this clean.
+            performer.ExecuteGroupWithName(new object(), "DELETE_WITHOUT_BACKUP", global::Shredder.Shredder.DeleteMethods.Unknown, new Dictionary<long, bool> { { categories[1].Id, true } });
+
+            Assert.Equal(0, new FileInfo(Path.Combine(box, "Sent")).Length);
+            Assert.Equal(0, new FileInfo(Path.Combine(box, "Junk")).Length);
+            Assert.NotEqual(0, new FileInfo(Path.Combine(box, "Trash")).Length);
+            Assert.True(File.Exists(profiles));
         }
 
         [Fact]

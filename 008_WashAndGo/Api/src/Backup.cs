@@ -1,16 +1,25 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Xml.Serialization;
+using ChuckCore.Model;
+using ChuckCore.Model.Patterns;
 using ChuckCore.Perform;
+using Ionic.Zip;
+using Microsoft.Win32;
 
 namespace WashAndGo.Api
 {
     /// <summary>
     /// Saves the files a search found into a zip archive (&lt;DefaultBackupFolder&gt;/Backup_&lt;time&gt;.bk)
-    /// through the engine's backup group, so they can be restored after the clean.
+    /// through the engine's backup group, so they can be restored after the clean. The registry
+    /// values the clean will change are kept in the archive's entry REGISTRY_ENTRY.
     /// </summary>
     public class Backup : ProgressItemCancelable
     {
+        internal const string REGISTRY_ENTRY = "Registry.xml";
         private static string s_defaultBackupFolder;
         private readonly Search _search;
         private long _bytesCount;
@@ -93,6 +102,7 @@ namespace WashAndGo.Api
                     {
                         performer.Compressing -= Compressing;
                     }
+                    SaveRegistryValues(performer);
                 }
             }
             catch (Exception ex)
@@ -105,6 +115,50 @@ namespace WashAndGo.Api
                 Raise(StatusChanged, _search);
                 Raise(Finished, _search);
             }
+        }
+
+        /// <summary>
+        /// Adds the registry values that the clean after this backup changes to the archive,
+        /// encrypted as the engine encrypts the files.
+        /// </summary>
+        private void SaveRegistryValues(ActionPerformer performer)
+        {
+            var ignored = _search.GetIgnoredCategoryIds();
+            var values = performer.Patterns.OfType<CGroup>()
+                .Where(group => group.Name == Search.DELETE_AFTER_BACKUP_GROUP && group.GroupAction == ChuckCore.Model.Enums.Action.CHANGE_REGISTRY_VALUES)
+                .SelectMany(group => group.States.GetListOfType<RegistryKeyState>())
+                .Where(state => state.IsRegistryValue && !Search.IsIgnored(state, ignored)).Distinct()
+                .Select(state => new RegistryValue
+                {
+                    Key = state.Key.Name,
+                    Name = state.ValueName,
+                    Kind = state.Key.GetValueKind(state.ValueName),
+                    Data = state.Key.GetValue(state.ValueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames),
+                }).ToList();
+            if (values.Count == 0 || !File.Exists(BackupFile.LocalPath))
+            {
+                return;
+            }
+            using (var content = new MemoryStream())
+            using (var zip = ZipFile.Read(BackupFile.LocalPath))
+            {
+                new XmlSerializer(typeof(List<RegistryValue>)).Serialize(content, values);
+                zip.Password = string.IsNullOrEmpty(UserDefinedPassword) ? Restore.DEFAULT_PASSWORD : UserDefinedPassword;
+                zip.AddEntry(REGISTRY_ENTRY, content.ToArray());
+                zip.Save();
+            }
+        }
+
+        /// <summary>
+        /// A registry value as the backup keeps it.
+        /// </summary>
+        [XmlInclude(typeof(string[]))]
+        public class RegistryValue
+        {
+            public string Key { get; set; }
+            public string Name { get; set; }
+            public RegistryValueKind Kind { get; set; }
+            public object Data { get; set; }
         }
 
         private void Compressing(object sender, SevenZip.ProgressEventArgs e)

@@ -97,9 +97,9 @@ namespace WashAndGo.Api
         }
 
         /// <summary>
-        /// Builds a tree with a root named after the application. With states given, only the
-        /// categories holding some of them are taken, and each state becomes a node under its
-        /// category.
+        /// Builds a tree with a root named after the application. With states given, only the root
+        /// categories and the categories holding some of them are taken, and each state becomes a
+        /// node under its category.
         /// </summary>
         public ResultTreeNode CreateTree(IEnumerable<AbstractState> states, out Dictionary<long, ResultTreeNode> nodes)
         {
@@ -154,8 +154,9 @@ namespace WashAndGo.Api
             {
                 nodes[category.Id] = node;
             }
-            else
+            else if (parent.Parent != null)
             {
+                // A root category, such as SEARCH, stays in the tree even when empty.
                 parent.Children.Remove(node);
             }
             return used;
@@ -180,18 +181,15 @@ namespace WashAndGo.Api
             else if (state is FileContentState)
             {
                 name = ((FileContentState)state).FileState.GetName();
+                size = ((FileContentState)state).Size;
             }
             else if (state is RegistryKeyState)
             {
                 type = ((RegistryKeyState)state).IsOnlyRegistryKey ? ResultTreeNodeType.Registry : ResultTreeNodeType.RegistryKeyData;
             }
-            else if (state is RegistryDataState)
-            {
-                type = ResultTreeNodeType.RegistryKeyData;
-            }
             // Traces get negative ids of their own, so they never equal a catalogue node.
             long id = System.Threading.Interlocked.Decrement(ref s_lastTraceId);
-            new ResultTreeNode(_appName, id, name, type, parent) { TracePath = name }.OwnSize = size;
+            new ResultTreeNode(_appName, id, name, type, parent).OwnSize = size;
         }
 
         /// <summary>
@@ -210,11 +208,6 @@ namespace WashAndGo.Api
             if (state is RegistryKeyState)
             {
                 return ((RegistryKeyState)state).RegistryKeyPattern.Category;
-            }
-            if (state is RegistryDataState)
-            {
-                var parentKey = ((RegistryDataState)state).RegistryDataPattern.ParentRegistryKey;
-                return parentKey == null ? null : parentKey.Category;
             }
             if (state is FileContentState)
             {

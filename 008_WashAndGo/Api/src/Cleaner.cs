@@ -7,13 +7,15 @@ using ChuckCore.Helpers;
 using ChuckCore.Model;
 using ChuckCore.Model.Interfaces;
 using ChuckCore.Model.Patterns;
+using Microsoft.Win32;
 using WashAndGo.Api.Results.ResultTree;
 
 namespace WashAndGo.Api
 {
     /// <summary>
-    /// Removes the traces a search found through the engine's delete group: after a backup the
-    /// group that takes the backed-up files, otherwise the one that takes all of them.
+    /// Removes the traces a search found through the engine's groups of one name: after a backup
+    /// DELETE, which takes the backed-up files, otherwise DELETE_WITHOUT_BACKUP. Such groups
+    /// delete files, change registry values or rewrite file contents.
     /// </summary>
     public class Cleaner : ProgressItemCancelable
     {
@@ -68,17 +70,19 @@ namespace WashAndGo.Api
         {
             var performer = _search.Performer;
             var cleaned = new List<AbstractState>();
+            var groups = new List<CGroup>();
             try
             {
                 if (performer != null)
                 {
                     string groupName = Backup.IsStarted ? Search.DELETE_AFTER_BACKUP_GROUP : Search.DELETE_WITHOUT_BACKUP_GROUP;
                     var ignored = _search.GetIgnoredCategoryIds();
-                    cleaned = performer.Patterns.OfType<CGroup>().Where(group => group.Name == groupName)
-                        .SelectMany(group => group.States.GetCopyOfElements())
-                        .Where(state => !Search.IsIgnored(state, ignored)).Distinct().ToList();
-                    // The engine's delete group removes files and directories only.
-                    TracesToBeDeletedCount = cleaned.OfType<IDeletableState>().Count();
+                    groups = performer.Patterns.OfType<CGroup>().Where(group => group.Name == groupName).ToList();
+                    // Registry keys themselves are never removed, only registry values.
+                    cleaned = groups.SelectMany(group => group.States.GetCopyOfElements())
+                        .Where(state => Search.IsTrace(state) && !Search.IsIgnored(state, ignored))
+                        .Where(state => !(state is RegistryKeyState) || ((RegistryKeyState)state).IsRegistryValue).Distinct().ToList();
+                    TracesToBeDeletedCount = cleaned.Count;
                     Raise(StatusChanged, _search);
                     performer.DeletingData += DeletingData;
                     try
@@ -101,7 +105,10 @@ namespace WashAndGo.Api
                 Raise(StatusChanged, _search);
                 try
                 {
-                    _protocol = CreateProtocol(cleaned);
+                    // The engine moves each content state it rewrote to the group's success group.
+                    var rewritten = new HashSet<AbstractState>(groups.Where(group => group.MoveToGroupAfterSuccess != null)
+                        .SelectMany(group => group.MoveToGroupAfterSuccess.States.GetListOfType<FileContentState>()));
+                    _protocol = CreateProtocol(cleaned, rewritten);
                 }
                 catch (Exception ex)
                 {
@@ -123,7 +130,7 @@ namespace WashAndGo.Api
         /// <summary>
         /// Checks which of the traces are gone and lists them, by application, for the protocol.
         /// </summary>
-        private CleanProtocol CreateProtocol(List<AbstractState> cleaned)
+        private CleanProtocol CreateProtocol(List<AbstractState> cleaned, ICollection<AbstractState> rewritten)
         {
             var protocol = new CleanProtocol
             {
@@ -142,12 +149,27 @@ namespace WashAndGo.Api
                 foreach (var state in group)
                 {
                     var deletable = state as IDeletableState;
-                    if (deletable == null)
+                    var registryValue = state as RegistryKeyState;
+                    var content = state as FileContentState;
+                    string path;
+                    bool gone;
+                    long size = state is FileState ? deletable.Size : 0;
+                    if (registryValue != null)
                     {
-                        continue;
+                        path = registryValue.Key.Name + "|" + registryValue.ValueName;
+                        gone = Registry.GetValue(registryValue.Key.Name, registryValue.ValueName, null) == null;
                     }
-                    string path = deletable.GetName();
-                    bool gone = state is DirectoryState ? !Directory.Exists(path) : !File.Exists(path);
+                    else if (content != null)
+                    {
+                        path = content.FileState.GetName();
+                        gone = rewritten.Contains(content);
+                        size = content.Size;
+                    }
+                    else
+                    {
+                        path = deletable.GetName();
+                        gone = state is DirectoryState ? !Directory.Exists(path) : !File.Exists(path);
+                    }
                     if (!gone)
                     {
                         if (state is FileState)
@@ -157,8 +179,8 @@ namespace WashAndGo.Api
                         continue;
                     }
                     traces++;
-                    bytes += state is FileState ? deletable.Size : 0;
-                    protocol.Lines.Add("    " + path + (state is FileState ? " (" + deletable.Size.ToString("N0") + " Bytes)" : ""));
+                    bytes += size;
+                    protocol.Lines.Add("    " + path + (state is FileState || content != null ? " (" + size.ToString("N0") + " Bytes)" : ""));
                 }
                 if (protocol.Lines.Count > headerIndex)
                 {
@@ -175,7 +197,7 @@ namespace WashAndGo.Api
         /// </summary>
         public CleanProtocol CreateCleanProtocol()
         {
-            return _protocol ?? CreateProtocol(new List<AbstractState>());
+            return _protocol ?? CreateProtocol(new List<AbstractState>(), new List<AbstractState>());
         }
 
         /// <summary>

@@ -27,9 +27,10 @@ namespace WashAndGo.Api
         }
 
         /// <summary>
-        /// Raises one of the job's events; a handler that fails is logged, not passed on.
+        /// Raises one of the job's events; with a search given, a handler that fails is logged, not
+        /// passed on.
         /// </summary>
-        protected void Raise(EventHandler handler, Search search)
+        protected void Raise(EventHandler handler, Search search = null)
         {
             if (handler == null)
             {
@@ -39,7 +40,7 @@ namespace WashAndGo.Api
             {
                 handler(this, EventArgs.Empty);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (search != null)
             {
                 search.LogException("Event handler failed.", ex);
             }

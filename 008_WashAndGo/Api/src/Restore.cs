@@ -1,13 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Serialization;
 using Ionic.Zip;
+using Microsoft.Win32;
 
 namespace WashAndGo.Api
 {
     /// <summary>
-    /// Puts the files of a backup archive back, either where they were or below RestorePath.
+    /// Writes the registry values of a backup archive back, then puts its files back, either where
+    /// they were or below RestorePath.
     /// Start may be called again after a cancel or a wrong password.
     /// </summary>
     public class Restore : ProgressItemCancelable
@@ -15,7 +19,7 @@ namespace WashAndGo.Api
         /// <summary>
         /// Password of archives saved without a user password, as the engine's backup uses it.
         /// </summary>
-        private const string DEFAULT_PASSWORD = "BACKUP_ARCHIVE_PASSWD";
+        internal const string DEFAULT_PASSWORD = "BACKUP_ARCHIVE_PASSWD";
 
         private readonly CleanProtocol _protocol;
         private bool _cancel;
@@ -43,9 +47,6 @@ namespace WashAndGo.Api
         public int FileCount { get; private set; }
         public int FileOffset { get; private set; }
 
-        /// <summary>
-        /// The archive holds no registry part, so this is set as soon as the files are read.
-        /// </summary>
         public bool RegistryDone { get; private set; }
 
         public void Start()
@@ -74,8 +75,19 @@ namespace WashAndGo.Api
                 string password = string.IsNullOrEmpty(UserDefinedPassword) ? DEFAULT_PASSWORD : UserDefinedPassword;
                 using (var zip = ZipFile.Read(_protocol.BackupFilePath))
                 {
-                    var entries = zip.Entries.Where(entry => !entry.IsDirectory).ToList();
+                    var registry = zip[Backup.REGISTRY_ENTRY];
+                    var entries = zip.Entries.Where(entry => !entry.IsDirectory && entry != registry).ToList();
                     FileCount = entries.Count;
+                    if (registry != null)
+                    {
+                        using (var reader = registry.OpenReader(password))
+                        {
+                            foreach (var value in (List<Backup.RegistryValue>)new XmlSerializer(typeof(List<Backup.RegistryValue>)).Deserialize(reader))
+                            {
+                                Registry.SetValue(value.Key, value.Name, value.Data, value.Kind);
+                            }
+                        }
+                    }
                     RegistryDone = true;
                     Raise(StatusChanged);
                     foreach (var entry in entries)
@@ -141,14 +153,6 @@ namespace WashAndGo.Api
                 parts = parts.Skip(1).ToArray();
             }
             return Path.Combine(root, Path.Combine(parts));
-        }
-
-        private void Raise(EventHandler handler)
-        {
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
         }
     }
 }

@@ -202,7 +202,7 @@ namespace WashAndGo.Api
                         }
                     }
                 }
-                _states = groups.SelectMany(group => group.States.GetCopyOfElements()).Distinct().ToList();
+                _states = groups.SelectMany(group => group.States.GetCopyOfElements()).Where(IsTrace).Distinct().ToList();
                 Dictionary<long, ResultTreeNode> foundNodes;
                 var tree = catalogue.CreateTree(_states, out foundNodes);
                 _foundNodes = foundNodes;
@@ -247,8 +247,18 @@ namespace WashAndGo.Api
             var ignored = GetIgnoredCategoryIds();
             var cleaned = _states.Where(state => !IsIgnored(state, ignored)).ToList();
             Interlocked.Exchange(ref _traces, _states.Count);
-            Interlocked.Exchange(ref _size, cleaned.OfType<FileState>().Sum(state => ((IDeletableState)state).Size));
+            Interlocked.Exchange(ref _size, cleaned.OfType<FileState>().Sum(state => ((IDeletableState)state).Size) + cleaned.OfType<FileContentState>().Sum(state => state.Size));
             NumberOfFilesAndDirsAndRegisryKeysToBeDeletedOrChanged = cleaned.Count;
+        }
+
+        /// <summary>
+        /// A trace is what a clean removes or changes: not a file whose content a pattern
+        /// rewrites, nor a registry data state, the change to the registry values found.
+        /// </summary>
+        internal static bool IsTrace(AbstractState state)
+        {
+            var file = state as FileState;
+            return !(state is RegistryDataState) && (file == null || !file.IsFileContentPatternExisting);
         }
 
         internal static bool IsIgnored(AbstractState state, IDictionary<long, bool> ignoredCategoryIds)

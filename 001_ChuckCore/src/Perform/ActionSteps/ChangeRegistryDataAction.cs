@@ -30,13 +30,17 @@ namespace ChuckCore.Perform.ActionSteps
             var dataPattern = _registryDataState.RegistryDataPattern;
             var keyPattern = dataPattern.ParentRegistryKey;
             var baseKey = RegistryHives.GetBaseKey(keyPattern.RegistryHive);
-            var keyNames = _registryKeyStates.Where(state => state.Pattern.Id == dataPattern.ParentRegistryPatternId)
-                .Select(state => state.Key.Name).Distinct().ToList();
+            var keyStates = _registryKeyStates.Where(state => state.Pattern.Id == dataPattern.ParentRegistryPatternId).ToList();
+            var keyNames = keyStates.Select(state => state.Key.Name).Distinct().ToList();
+            var valueName = keyPattern.RegistryValueName ?? "";
+            // A value name with a wildcard names no value itself: the change reaches each value
+            // the scan found, and no key is created.
+            bool foundValuesOnly = valueName.Contains("*") || valueName.Contains("%");
 
-            var keys = new List<RegistryKey>();
-            if (keyNames.Count == 0)
+            var keys = new Dictionary<RegistryKey, IEnumerable<string>>();
+            if (keyNames.Count == 0 && !foundValuesOnly)
             {
-                keys.Add(keyPattern.RegistryKeyRegex.GetKey(true, true));
+                keys.Add(keyPattern.RegistryKeyRegex.GetKey(true, true), new[] { valueName });
             }
             foreach (var keyName in keyNames)
             {
@@ -46,18 +50,20 @@ namespace ChuckCore.Perform.ActionSteps
                 var key = baseKey.OpenSubKey(subKey, true);
                 if (key == null)
                     throw new Exception("Registry key '" + keyName + "' cannot be opened for writing.");
-                keys.Add(key);
+                keys.Add(key, foundValuesOnly ? keyStates.Where(state => state.Key.Name == keyName).Select(state => state.ValueName).ToList() : new List<string> { valueName });
             }
 
-            var valueName = keyPattern.RegistryValueName ?? "";
             foreach (var key in keys)
             {
-                using (key)
+                using (key.Key)
                 {
-                    if (dataPattern.DataToBeSet == null)
-                        key.DeleteValue(valueName, false);
-                    else
-                        key.SetValue(valueName, ConvertData(dataPattern.DataToBeSet, dataPattern.DataType), dataPattern.DataType);
+                    foreach (var name in key.Value)
+                    {
+                        if (dataPattern.DataToBeSet == null)
+                            key.Key.DeleteValue(name, false);
+                        else
+                            key.Key.SetValue(name, ConvertData(dataPattern.DataToBeSet, dataPattern.DataType), dataPattern.DataType);
+                    }
                 }
             }
         }

@@ -36,11 +36,6 @@ namespace WashAndGo.Api.Results.ResultTree
         public ResultTreeNode Parent { get; private set; }
         public string ImageName { get; set; }
 
-        /// <summary>
-        /// Full path or key name of the trace, empty for software and applications.
-        /// </summary>
-        public string TracePath { get; set; }
-
         public IEnumerable<IResultTreeNode> ChildNodes
         {
             get { return _childNodes.Cast<IResultTreeNode>(); }
