@@ -48,12 +48,14 @@ public class ApiTests : IDisposable
         unset.ParentRegistryKey = traces;
         var nothing = new CRegistryPattern { Name = "nothing", Id = 9101, RegistryKeyRegex = new CRegistryKeyRegex(RegistryHiveTypes.HKEY_CURRENT_USER, _keyPath + @"\Missing"), RegistryValueName = "" };
         nothing.Category = empty;
+        // Laid out as the shipped file: under each clean name a DELETE group first, the one used
+        // after a backup listing no patterns, then the CHANGE_REGISTRY_VALUES group.
         var groups = new List<CPattern>();
-        foreach (var name in new[] { "BACKUP", "DELETE", "DELETE_WITHOUT_BACKUP" })
+        foreach (var name in new[] { "BACKUP", "DELETE", "DELETE_WITHOUT_BACKUP", "DELETE", "DELETE_WITHOUT_BACKUP" })
         {
             var group = new CGroup { Name = name, Id = 9200 + groups.Count, ChildGroups = new List<CGroup>() };
-            group.GroupAction = name == "BACKUP" ? ChuckCore.Model.Enums.Action.BACKUP : ChuckCore.Model.Enums.Action.CHANGE_REGISTRY_VALUES;
-            group.Patterns = new List<CPattern> { traces, nothing, unset };
+            group.GroupAction = name == "BACKUP" ? ChuckCore.Model.Enums.Action.BACKUP : groups.Count < 3 ? ChuckCore.Model.Enums.Action.DELETE : ChuckCore.Model.Enums.Action.CHANGE_REGISTRY_VALUES;
+            group.Patterns = groups.Count == 1 ? new List<CPattern>() : new List<CPattern> { traces, nothing, unset };
             groups.Add(group);
         }
         using (var stream = File.Create(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _appName + ".xml")))
@@ -156,6 +158,18 @@ public class ApiTests : IDisposable
         Assert.True(protocol.HasBackup);
         Assert.Equal(backup.BackupFile.LocalPath + ".txt.zip", protocol.PdfFile);
         Assert.True(DateTime.Now - protocol.Time < TimeSpan.FromMinutes(1));
+    }
+
+    [Fact]
+    public void CleanWithoutBackupUnsetsTheValuesAndListsThem()
+    {
+        var search = RunSearch();
+        var cleaner = search.CreateClean(Shredder.Shredder.DeleteMethods.Unknown, ProtocolsType.Text_Protocol, false);
+        Wait(handler => cleaner.Finished += handler, cleaner.Start);
+
+        Assert.Null(TraceValue("One"));
+        Assert.Null(TraceValue("Two"));
+        Assert.Equal(2, cleaner.CreateCleanProtocol().TracesCount);
     }
 
     [Fact]

@@ -209,11 +209,13 @@ namespace ChuckCore.Tests
             File.WriteAllText(Path.Combine(box, "Junk"), string.Format(mail, 3));
             File.WriteAllText(Path.Combine(box, "Trash"), string.Format(mail, 4));
             var shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WashAndGo.xml");
-            var performer = new ActionPerformer(Log, shipped, "WashAndGo") { InvokeEventsSynchronus = true };
+            var loader = new DescriptionFileLoader(shipped);
+            var performer = new ActionPerformer(Log, loader.Patterns, loader.GroupPatternMapping, "WashAndGo") { InvokeEventsSynchronus = true };
             performer.Execute(new object());
 
             // The scan's file stage finds nothing under Mono, so profiles.ini is given to the content
-            // scan as the file scan finds it, and its states go into the groups as Execute puts them.
+            // scan as the file scan finds it, and its states go into the groups the mapping gives
+            // them, as Execute puts them.
             var states = new List<FileContentState>();
             foreach (var pattern in performer.Patterns.OfType<CFileContentPattern>().Where(p => p.RegexType == RegexFileInterpreterType.EMAIL_THUNDERBIRD_CLEANER))
             {
@@ -227,7 +229,7 @@ namespace ChuckCore.Tests
             Assert.Equal(new long[] { 3, 1 }, states.Select(state => state.NumberOfCountableEntries));
             foreach (var group in performer.Patterns.OfType<CGroup>().Where(group => group.Name == "DELETE_WITHOUT_BACKUP"))
             {
-                foreach (var state in states.Where(state => group.Patterns.Contains(state.Pattern)))
+                foreach (var state in states.Where(state => loader.GroupPatternMapping.GetPatternsForGroup(group).Contains(state.Pattern)))
                 {
                     group.States.Add(state);
                 }

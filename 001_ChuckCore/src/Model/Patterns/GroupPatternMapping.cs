@@ -140,7 +140,9 @@ namespace ChuckCore.Model.Patterns
         {
             lock (_sycLock)
             {
-                return _groupPatternMap.ContainsKey(cGroup) ? _groupPatternMap[cGroup] : new List<CPattern>();
+                // Found by name, as AddMapping keys it, so every group of a name gets its patterns.
+                var sameGroupInstance = _groupPatternMap.Keys.FirstOrDefault(c => c.Name.Equals(cGroup.Name)) ?? cGroup;
+                return _groupPatternMap.ContainsKey(sameGroupInstance) ? _groupPatternMap[sameGroupInstance] : new List<CPattern>();
             }
         }
 
