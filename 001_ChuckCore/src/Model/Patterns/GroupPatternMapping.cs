@@ -141,7 +141,7 @@ namespace ChuckCore.Model.Patterns
             lock (_sycLock)
             {
                 // Found by name, as AddMapping keys it, so every group of a name gets its patterns.
-                var sameGroupInstance = _groupPatternMap.Keys.FirstOrDefault(c => c.Name.Equals(cGroup.Name)) ?? cGroup;
+                var sameGroupInstance = GetGroupByName(cGroup.Name) ?? cGroup;
                 return _groupPatternMap.ContainsKey(sameGroupInstance) ? _groupPatternMap[sameGroupInstance] : new List<CPattern>();
             }
         }
