@@ -17,8 +17,8 @@ namespace ZalsaNix
             : base(file)
         {
             m_lines = new List<Line>();
-            // LogoHeight is still zero here because the logo is measured only while drawing, so
-            // lines start at the top margin.
+            // LogoHeight is still zero here because Logo is set after construction; AddLine adds
+            // it when it checks the room left.
             YOffset = Margin.Top + LogoHeight;
             LineSpace = 5;
         }
@@ -51,12 +51,13 @@ namespace ZalsaNix
         {
             bool added = false;
             XSize textsize = line.GetTextSize(Graphics);
-            // Only one text height is reserved, so a line that wraps into several rows at draw
-            // time can run past the bottom margin.
-            if (YOffset + textsize.Height < Height - Margin.Bottom)
+            // Every row the line wraps into at draw time is reserved, wrapped as OnDraw does, below
+            // the logo that OnDraw starts under.
+            int rows = Helper.GetMeasureString(line.Text, Width - Margin.Left - (line.Icon != null ? line.Icon.PointWidth + 3 : 0) - Margin.Right, new XFont(line.FontName, line.FontSize, line.Style), Graphics).Length;
+            if (YOffset + LogoHeight + rows * textsize.Height + (rows - 1) * LineSpace < Height - Margin.Bottom)
             {
-                YOffset += textsize.Height;
-                YOffset += LineSpace;
+                YOffset += rows * textsize.Height;
+                YOffset += rows * LineSpace;
                 m_lines.Add(line);
                 added = true;
             }

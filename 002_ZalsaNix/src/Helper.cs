@@ -18,8 +18,9 @@ namespace ZalsaNix
             {
                 bool dummy;
                 string s = GetMeasureString(text, "", width, font, handle, out dummy);
+                // If no character fits, the row takes one character anyway so the loop advances.
+                if (s.Length == 0 && text.Length > 0) s = text.Substring(0, 1);
                 ret.Add(s);
-                // If no character fits, the row is empty and the loop does not advance.
                 text = text.Substring(s.Length);
             } while (text.Length > 0);
 

@@ -9,7 +9,21 @@ namespace ZalsaNix
     public class LogoPage : Page
     {
 
-        public Uri Logo { get; set; }
+        private Uri m_logo;
+        /// <summary>
+        /// Setting a logo measures it, so the room it takes is known before the page is drawn.
+        /// </summary>
+        public Uri Logo
+        {
+            get { return m_logo; }
+            set
+            {
+                m_logo = value;
+                BitmapImage image = value != null ? new BitmapImage(value) : null;
+                LogoHeight = image != null ? image.Height : 0;
+                LogoWidth = image != null ? image.Width : 0;
+            }
+        }
 
         public double LogoWidth { get; private set; }
         public double LogoHeight { get; private set; }
@@ -20,7 +34,7 @@ namespace ZalsaNix
         }
 
         /// <summary>
-        /// LogoWidth and LogoHeight stay zero until the first draw with a Logo set.
+        /// LogoWidth and LogoHeight, measured when Logo is set, are zero while none is set.
         /// </summary>
         protected override void OnDraw(XGraphics handle)
         {

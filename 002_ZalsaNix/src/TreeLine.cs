@@ -59,12 +59,13 @@ namespace ZalsaNix
 
         static void addSubTrees(List<TreeLine> lines, ref ContentPage currentPage, CreateNewPageEvent newPage, int tab)
         {
-            // Wrap width ignores the icon's space, so ContentPage may wrap a row further at draw
-            // time.
+            // Wrap width ignores the icon's space and the indent, so ContentPage may wrap a row
+            // further at draw time.
             lines = LineMeasure(lines, currentPage.Width - currentPage.Margin.Right - currentPage.Margin.Left, XGraphics.CreateMeasureContext(new XSize(currentPage.Width, currentPage.Height), XGraphicsUnit.Point, XPageDirection.Downwards));
             for (int i = 0; i < lines.Count; i++)
             {
-                string text = string.Format("{0}", lines[i].Text);
+                // Each level of depth indents the row by one tab of spaces.
+                string text = string.Format("{0}{1}", getTabs(tab), lines[i].Text);
                 // A row that does not fit goes onto a fresh page from newPage; its result there is
                 // not checked.
                 if (!currentPage.AddLine(new Line() { Text = text, Color = lines[i].Color, FontName = lines[i].FontName, FontSize = lines[i].FontSize, Style = lines[i].Style, Icon=lines[i].Icon, RightAdditions = lines[i].RightAdditions}))

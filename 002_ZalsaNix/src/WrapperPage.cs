@@ -43,9 +43,9 @@ namespace ZalsaNix
             {
                 handle.DrawImage(Helper.FromBitmapSource(bitmap), Width / 2 - bitmap.Width / 2, Height / 2 - yImage / 2);
             }
-            // Text sits at the bottom of the centred block: its baseline is half the combined
-            // height below the centre, minus the text height.
-            handle.DrawString(Text, font, FontColor,Width/2-textsize.Width/2,Height/2+yImage/2-textsize.Height);
+            // Text sits at the bottom of the centred block, below the image: DrawString takes a
+            // baseline, which is half the combined height below the centre.
+            handle.DrawString(Text, font, FontColor,Width/2-textsize.Width/2,Height/2+yImage/2);
 
         }
 

@@ -156,6 +156,7 @@ namespace Shredder
         public static bool StartShredder(DeleteFileCallback pIDeleteCallback, UpdateProgressCallback pProgressCallback,
                                          bool waitAre = false)
         {
+            bool start;
             lock (SyncLock)
             {
                 ShredderProgress = 0;
@@ -164,15 +165,14 @@ namespace Shredder
                 if (waitAre) _areShredder = new AutoResetEvent(false);
                 // The list is cleared before starting, so it only holds paths erased in this run.
                 FilesDeleted.Clear();
-                bool start = Environment.Is64BitProcess
-                                 ? ShredderFilesApix64.StartShredder(pIDeleteCallback, pProgressCallback)
-                                 : ShredderFilesApi.StartShredder(pIDeleteCallback, pProgressCallback);
-                // This blocks while SyncLock is held. Until the native side reports a negative
-                // progress, StopShredder, AddFile and the other wrapped calls cannot get in. If
-                // that report never comes, the wait never ends.
-                if (waitAre) _areShredder.WaitOne();
-                return start;
+                start = Environment.Is64BitProcess
+                            ? ShredderFilesApix64.StartShredder(pIDeleteCallback, pProgressCallback)
+                            : ShredderFilesApi.StartShredder(pIDeleteCallback, pProgressCallback);
             }
+            // The wait runs after SyncLock is released, so StopShredder (Abort) can end the run. It
+            // ends when the native side reports a negative progress, which a failed start never does.
+            if (waitAre && start) _areShredder.WaitOne();
+            return start;
         }
 
         public static bool StopShredder()
@@ -196,16 +196,16 @@ namespace Shredder
         /// </summary>
         private static bool ProgressChangedCallback(int dwprogress)
         {
+            // Stored before the handlers run, as they read ShredderProgress.
+            if (dwprogress >= 0) ShredderProgress = dwprogress;
             InvokeProgressChanged(dwprogress);
 
-            // The handler has already run by this point, so ShredderProgress still shows the last
-            // non-negative value.
+            // A negative value leaves ShredderProgress at the last non-negative value.
             if (dwprogress < 0)
             {
                 _areShredder.Set();
                 return false;
             }
-            ShredderProgress = dwprogress;
             return true;
         }
 

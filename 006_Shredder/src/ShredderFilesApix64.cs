@@ -51,15 +51,22 @@ namespace Shredder
             GCHandle updateHandle = GCHandle.Alloc(updateProgressCallback, GCHandleType.Normal);
 
             bool start = _StartShredder(deleteFileCallBack, updateProgressCallback);
-            // Handles are kept only after a successful start. On failure they are neither stored
-            // nor freed.
+            // Handles are kept only after a successful start, which also means the previous run has
+            // ended, so its handles are freed. On failure native code holds nothing: they are freed.
             if (start)
             {
                 lock (Lock)
                 {
+                    if (_updateHandle.IsAllocated) _updateHandle.Free();
+                    if (_deleteHandle.IsAllocated) _deleteHandle.Free();
                     _updateHandle = updateHandle;
                     _deleteHandle = deleteHandle;
                 }
+            }
+            else
+            {
+                deleteHandle.Free();
+                updateHandle.Free();
             }
             return start;
         }

@@ -67,4 +67,28 @@ public class ShredderTests : IDisposable
         Assert.Equal(1, ends);
     }
 
+    // As 008's dialog cancels: Abort from another thread while Delete(true) waits stops the run
+    // before its remaining files are shredded.
+    [Fact]
+    public void AbortStopsDeleteThatWaits()
+    {
+        var files = Enumerable.Range(0, 10).Select(i => MakeFile("f" + i)).ToList();
+        var started = new ManualResetEvent(false);
+        S.ShredderProgressDelegate onProgress = () => { started.Set(); Thread.Sleep(200); };
+        S.ProgressChanged += onProgress;
+        try
+        {
+            S.Files = files;
+            S.SetMethod(S.DeleteMethods.FAST, 0, 1, 1);
+            var run = new Thread(() => S.Delete(true));
+            run.Start();
+            Assert.True(started.WaitOne(30000));
+            S.Abort();
+            Assert.True(run.Join(30000));
+        }
+        finally { S.ProgressChanged -= onProgress; }
+
+        Assert.Contains(files, f => File.Exists(f));
+        Assert.True(S.FilesDeleted.Count < files.Count);
+    }
 }

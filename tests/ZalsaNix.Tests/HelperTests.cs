@@ -28,5 +28,11 @@ public class HelperTests
         Assert.All(rows, r => Assert.True(g.MeasureString(r, font).Width <= 100));
 
         Assert.Equal(new[] { text }, Helper.GetMeasureString(text, 1000, font, g));
+
+        // A width narrower than one character, as beside a wide icon, still ends: a character a row.
+        string[] narrow = null;
+        var wrap = System.Threading.Tasks.Task.Run(() => narrow = Helper.GetMeasureString("abc", 1, font, g));
+        Assert.True(wrap.Wait(10000));
+        Assert.Equal(new[] { "a", "b", "c" }, narrow);
     }
 }
