@@ -49,7 +49,10 @@ namespace WashAndGo.Controls
             InitializeComponent();
 
             EventHandler langHandler = (e, o) => { setLang(); };
-            Settings.LanguageChanged += langHandler;
+            // Held only while loaded, so a closed or discarded control is not kept alive by the
+            // static event; loaded again, it takes the event back and catches up on the language.
+            Loaded += (e, o) => { Settings.LanguageChanged -= langHandler; Settings.LanguageChanged += langHandler; setLang(); };
+            Unloaded += (e, o) => Settings.LanguageChanged -= langHandler;
 
             setLang();
         }

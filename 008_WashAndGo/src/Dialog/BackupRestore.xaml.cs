@@ -36,7 +36,10 @@ namespace WashAndGo.Dialog
             m_restore.BadPassword += m_restore_BadPassword;
             m_restore.ExceptionHandler += m_restore_ExceptionHandler;
 
-            Settings.LanguageChanged += (s, e) => setLang();
+            // Removed on close, so the static event does not keep a closed dialog alive.
+            EventHandler langHandler = (s, e) => setLang();
+            Settings.LanguageChanged += langHandler;
+            Closed += (s, e) => Settings.LanguageChanged -= langHandler;
             setLang();
         }
 

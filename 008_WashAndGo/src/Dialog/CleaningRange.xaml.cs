@@ -26,7 +26,10 @@ namespace WashAndGo.Dialog
             });
 
             // Reapply the title on every later language change; the call below sets it once now.
-            Settings.LanguageChanged += (e, o) => setLang();
+            // The handler is removed on close, so the static event does not keep a closed window alive.
+            EventHandler langHandler = (e, o) => setLang();
+            Settings.LanguageChanged += langHandler;
+            Closed += (e, o) => Settings.LanguageChanged -= langHandler;
             setLang();
         }
 

@@ -50,7 +50,10 @@ namespace WashAndGo.Dialog
             // Setting IsChecked fires the Checked or Unchecked handler, which writes the same
             // value back to Settings.
             m_showBrowserActions.IsChecked = Settings.ShowBrowserActionDialog;
-            Settings.LanguageChanged += (s, e) => setLang();
+            // Removed on close, so the static event does not keep a closed window alive.
+            EventHandler langHandler = (s, e) => setLang();
+            Settings.LanguageChanged += langHandler;
+            Closed += (s, e) => Settings.LanguageChanged -= langHandler;
             setLang();
         }
 

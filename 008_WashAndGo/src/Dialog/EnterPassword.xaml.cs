@@ -22,7 +22,10 @@ namespace WashAndGo.Dialog
         {
             m_correctPassword = correctPassword;
             InitializeComponent();
-            Settings.LanguageChanged += delegate(object e, EventArgs o) { setLang(); };
+            // Removed on close, so the static event does not keep a closed dialog alive.
+            EventHandler langHandler = delegate(object e, EventArgs o) { setLang(); };
+            Settings.LanguageChanged += langHandler;
+            Closed += delegate(object e, EventArgs o) { Settings.LanguageChanged -= langHandler; };
             setLang();
         }
 

@@ -18,7 +18,10 @@ namespace WashAndGo.Dialog
         {
             InitializeComponent();
             // The labels are re-read on every language change, so an open dialog follows a switch.
-            Settings.LanguageChanged += new EventHandler(delegate(object e, EventArgs o) { setLang(); });
+            // The handler is removed on close, so the static event does not keep a closed window alive.
+            EventHandler langHandler = new EventHandler(delegate(object e, EventArgs o) { setLang(); });
+            Settings.LanguageChanged += langHandler;
+            Closed += delegate(object e, EventArgs o) { Settings.LanguageChanged -= langHandler; };
             setLang();
         }
 

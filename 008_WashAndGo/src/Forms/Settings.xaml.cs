@@ -345,7 +345,7 @@ namespace WashAndGo.Forms
 		{
 			if (CreateBackupPassword.SetPassword())
 			{
-				this.checkPassword();
+				this.checkBackupPassword();
 			}
 		}
 

@@ -32,10 +32,15 @@ namespace WashAndGo.Forms.Cleaner
             // back to Settings.ScanRegistry.
             m_scanRegistry.IsChecked = Settings.ScanRegistry;
 
-            Settings.LanguageChanged += (e, o) =>
+            EventHandler langHandler = (e, o) =>
             {
                 setLang();
             };
+            Settings.LanguageChanged += langHandler;
+            // Released while unloaded, so a page left behind or a closed dialog is not kept alive
+            // by the static event; a page shown again takes it back.
+            Unloaded += (e, o) => Settings.LanguageChanged -= langHandler;
+            Loaded += (e, o) => { Settings.LanguageChanged -= langHandler; Settings.LanguageChanged += langHandler; };
 
             setLang();
         }
@@ -68,10 +73,15 @@ namespace WashAndGo.Forms.Cleaner
 
             m_scanRegistry.IsChecked = Settings.ScanRegistry;
 
-            Settings.LanguageChanged += (e, o) =>
+            EventHandler langHandler = (e, o) =>
             {
                 setLang();
             };
+            Settings.LanguageChanged += langHandler;
+            // Released while unloaded, so a page left behind or a closed dialog is not kept alive
+            // by the static event; a page shown again takes it back.
+            Unloaded += (e, o) => Settings.LanguageChanged -= langHandler;
+            Loaded += (e, o) => { Settings.LanguageChanged -= langHandler; Settings.LanguageChanged += langHandler; };
 
             setLang();
         }

@@ -59,7 +59,7 @@ namespace WashAndGo.Forms.Cleaner
                 // Scaled in steps of 1024 with one language entry per step, e.g. 3,145,728 gives
                 // 3072, then "3.00" with sri.3. Values below 1 show as ".50", with no leading
                 // zero.
-                float i = node.CleanDataSize + m_node.GetAllSubnodesOfType(ResultTreeNodeType.RegistryKeyData).Count();
+                float i = node.CleanDataSize;
                 if (i > 0)
                 {
                     if (i < 1024)
@@ -77,7 +77,7 @@ namespace WashAndGo.Forms.Cleaner
                     }
                 }
 
-                int reg = m_node.GetAllSubnodesOfType(ResultTreeNodeType.Registry).Count();
+                int reg = m_node.GetAllSubnodesOfType(ResultTreeNodeType.Registry).Count() + m_node.GetAllSubnodesOfType(ResultTreeNodeType.RegistryKeyData).Count();
                 if (reg > 0)
                 {
                     // Appended, so when i is 0 only the registry text is shown.
