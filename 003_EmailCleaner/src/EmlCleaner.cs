@@ -130,12 +130,14 @@ namespace EmailCleaner
 
         public void CheckStatus()
         {
-            // Only Thunderbird and OE/WinMail update the counts. For the other codes the getters
-            // keep returning the previous values, which start at 0.
+            // Thunderbird, OE/WinMail and Windows Live Mail update the counts. For the other codes
+            // the getters keep returning the previous values, which start at 0.
             if (_clientCode == (int)EmailClient.ThunderBird)
                 SetCountsThunderBird();
             else if (_clientCode == (int)EmailClient.OE_WinMail)
                 SetCountsOeWinMail();
+            else if (_clientCode == (int)EmailClient.Windows_Live_Mail)
+                SetCountsWLM();
         }
 
         private void DeleteOeWinMails(bool sentMails, bool deteledObjects, bool spamFolder)
@@ -226,9 +228,9 @@ namespace EmailCleaner
 
         private static string GetStoragePathWLM()
         {
-            // This fallback is used whenever the registry key or value cannot be read. Later code
-            // only touches it if that directory exists.
-            var filename = "D://";
+            // Without the registry key or value there is no known store, so null is returned and
+            // nothing is counted or deleted.
+            string filename = null;
             Microsoft.Win32.RegistryKey mRegistryKey = null;
             try
             {
@@ -530,14 +532,11 @@ namespace EmailCleaner
                                     string currLine = readF.ReadLine();
                                     if (!String.IsNullOrEmpty(currLine))
                                     {
-                                        // A message is counted once per non-empty line containing
-                                        // "MESSAGE-ID", or failing that "CONTENT-TYPE:", in either
-                                        // case. A message carrying both headers on separate lines
-                                        // therefore counts twice, so the total is an estimate, not
-                                        // an exact message count.
-                                        if (currLine.ToUpper().Contains("MESSAGE-ID"))
-                                            count = count + 1;
-                                        else if (currLine.ToUpper().Contains("CONTENT-TYPE:"))
+                                        // Each message of the mbox file starts with a "From " line;
+                                        // the same text at the start of a body line is stored as
+                                        // ">From ", so every message counts once, whatever headers
+                                        // it carries.
+                                        if (currLine.StartsWith("From "))
                                             count = count + 1;
                                     }
                                 }
@@ -553,6 +552,8 @@ namespace EmailCleaner
         {
             count = 0;
             folderSize = 0;
+            if (profilePath == null)
+                return;
             List<string> wlmFileNamesCollection = _windowsLiveFiles[fileName] as List<string>;
             DirectoryInfo profiles = new DirectoryInfo(profilePath);
             if (profiles.Exists)

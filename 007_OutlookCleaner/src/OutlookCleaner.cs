@@ -425,15 +425,14 @@ namespace OutlookCleaner
         /// <summary>
         /// Recursive method to iterate over folders
         /// </summary>
-        private static int GetFolderSize(MAPIFolder mapiFolder)
+        private static long GetFolderSize(MAPIFolder mapiFolder)
         {
             // Any failure while walking a folder makes that whole folder, including subfolders
             // already summed, count as 0.
             try
             {
-                // Summed as int and widened to long only by the caller, so the total is bounded by
-                // int range.
-                int folderSize = 0;
+                // Summed as long, so a tree holding more than 2 GB still totals right.
+                long folderSize = 0;
 
                 foreach (object item in mapiFolder.Items)
                 {
@@ -564,15 +563,14 @@ namespace OutlookCleaner
         private void TryGetOutlookAppInstance()
         {
             Boolean createdNewInstance = true;
-            // Starts Outlook once only to prove automation works, then shuts it down.
+            // Gets Outlook only to prove automation works, then shuts it down if it was started here.
             Microsoft.Office.Interop.Outlook.Application application = GetOutlookInstance(ref createdNewInstance);
-            application.Quit();
             CloseOutlookInstances(application, null, createdNewInstance);
         }
 
         private Microsoft.Office.Interop.Outlook.Application GetOutlookInstance(ref Boolean createdNewInstance)
         {
-            Microsoft.Office.Interop.Outlook.Application runningApplication = null;
+            Microsoft.Office.Interop.Outlook.Application runningApplication = GetRunningOutlookInstance();
 
             if (runningApplication == null)
             {

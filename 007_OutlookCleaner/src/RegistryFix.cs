@@ -47,8 +47,8 @@ namespace OutlookCleaner
         }
 
         /// <summary>
-        /// Only fills a missing or dangling win64 entry from a valid win32 one; keys that do not
-        /// exist are left alone.
+        /// Only fills a missing or dangling win64 entry from a valid win32 one, creating the win64
+        /// key if it is missing; type library keys that do not exist are left alone.
         /// </summary>
         private static void FixKey(string key)
         {
@@ -65,15 +65,15 @@ namespace OutlookCleaner
 
             if (!OlbReferenceExists(win64RegKey, "") && OlbReferenceExists(win32RegKey, ""))
             {
-                CopyValue(win32RegKey, win64RegKey);
+                CopyValue(win32RegKey, win64RegKey ?? Registry.ClassesRoot.CreateSubKey(key + "\\9.4\\0\\win64"));
             }
         }
 
         private static void CopyValue(RegistryKey source, RegistryKey dest)
         {
-            // Deleted first so SetValue can store the value with the source's kind rather than
-            // keeping the old kind.
-            dest.DeleteValue("");
+            // Deleted first, where present, so SetValue can store the value with the source's kind
+            // rather than keeping the old kind.
+            dest.DeleteValue("", false);
             dest.SetValue("", source.GetValue(""), source.GetValueKind(""));
         }
 
