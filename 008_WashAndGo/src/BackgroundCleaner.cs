@@ -25,6 +25,10 @@ namespace WashAndGo
         /// eight-hour limit, so the offer comes at most about a minute late.
         /// </summary>
         private System.Timers.Timer m_longTimer = new System.Timers.Timer(TimeSpan.FromMinutes(1).TotalMilliseconds);
+        /// <summary>
+        /// 1 while a tick's clean question is open; later ticks then skip the question.
+        /// </summary>
+        private int m_asking;
 
         public BackgroundCleaner()
         {
@@ -210,14 +214,26 @@ namespace WashAndGo
                     bool clean = true;
                     if (!Settings.AutoCleaningForce)
                     {
-                        clean = true;
-                        System.Windows.Application.Current.Dispatcher.Invoke(new ThreadStart(() =>
+                        // The timer keeps ticking while the question is open; only one is asked.
+                        if (Interlocked.Exchange(ref m_asking, 1) == 1)
                         {
-                            if (!ForceClean.Ask(Settings.Language.GetEntry("msg.want.to.clean")))
+                            return;
+                        }
+                        clean = true;
+                        try
+                        {
+                            System.Windows.Application.Current.Dispatcher.Invoke(new ThreadStart(() =>
                             {
-                                clean = false;
-                            }
-                        }));
+                                if (!ForceClean.Ask(Settings.Language.GetEntry("msg.want.to.clean")))
+                                {
+                                    clean = false;
+                                }
+                            }));
+                        }
+                        finally
+                        {
+                            m_asking = 0;
+                        }
                     }
 
                     if (clean)

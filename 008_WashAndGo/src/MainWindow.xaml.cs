@@ -428,18 +428,17 @@ namespace WashAndGo
 						else if (Settings.StartCleaningOnStartUp)
 						{
 							// Order matters: CheckForRunningEmailClients fills
-							// IgnoredEmailCleanerIds, which is added to the blacklist below.
+							// IgnoredEmailCleanerIds, which is added to the blacklist below. If the
+							// user closes WashAndGo there, no search starts.
 							CheckInitQuestion();
-							CheckForRunningEmailClients();
-
-
-
-							
-							Forms.Cleaner.Main.CurrentSearch.SearchExceptions = exceptions;
-							Forms.Cleaner.Main.Force = false;
-							Forms.Cleaner.Main.CurrentSearch.ScanRegistry = Settings.ScanRegistry;
-							Forms.Cleaner.Main.CurrentSearch.TemporaryBlacklistedIds.AddRange(CloseEmailClient.IgnoredEmailCleanerIds);
-							Forms.Cleaner.Main.CurrentSearch.Start(ThreadPriority.BelowNormal);
+							if (CheckForRunningEmailClients())
+							{
+								Forms.Cleaner.Main.CurrentSearch.SearchExceptions = exceptions;
+								Forms.Cleaner.Main.Force = false;
+								Forms.Cleaner.Main.CurrentSearch.ScanRegistry = Settings.ScanRegistry;
+								Forms.Cleaner.Main.CurrentSearch.TemporaryBlacklistedIds.AddRange(CloseEmailClient.IgnoredEmailCleanerIds);
+								Forms.Cleaner.Main.CurrentSearch.Start(ThreadPriority.BelowNormal);
+							}
 						}
 					}
 					updater();
@@ -468,7 +467,10 @@ namespace WashAndGo
 			}
 		}
 
-		private static void CheckForRunningEmailClients()
+		/// <summary>
+		/// False when the user chose to close WashAndGo.
+		/// </summary>
+		private static bool CheckForRunningEmailClients()
 		{
 			// One process snapshot is shared by all four checks.
 			var processes = Process.GetProcesses();
@@ -506,7 +508,7 @@ namespace WashAndGo
 							// In background mode OnClosing only hides the window, because m_close
 							// is still false here.
 							Handle.Close();
-							break;
+							return false;
 						case CloseEmailClient.Actions.IGNORE_EMAIL_CLIENT:
 							Settings.EmailClientAction = CloseEmailClient.Actions.IGNORE_EMAIL_CLIENT;
 
@@ -554,6 +556,7 @@ namespace WashAndGo
 					}
 				}
 			}
+			return true;
 		}
 
 

@@ -23,29 +23,25 @@ namespace WashAndGo
             var retbuf = new byte[ms.Length];
             ms.Read(retbuf, 0, retbuf.Length);
             ms.Close();
-            // Encoding.Default depends on the machine's code page. Deserialize uses the same
-            // encoding, so non-ASCII text round-trips only on the same code page.
-            return System.Text.Encoding.Default.GetString(retbuf);
+            // The serializer writes UTF-8, whatever the machine's code page.
+            return System.Text.Encoding.UTF8.GetString(retbuf);
         }
 
         public static Object Deserialize(Type type, string xml)
         {
-            var ms = new MemoryStream();
-
-            byte[] buffer = System.Text.Encoding.Default.GetBytes(xml);
-            ms.Write(buffer, 0, buffer.Length);
-            ms.Position = 0;
+            // Read as text, so an encoding the XML declares does not apply to it.
+            var sr = new StringReader(xml);
 
             Object retval;
             var xmlSer = new XmlSerializer(type);
             // DTDs are refused and no resolver is set, so the XML cannot pull in external entities
             // or documents.
             var readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-            using (XmlReader reader = XmlReader.Create(ms, readerSettings))
+            using (XmlReader reader = XmlReader.Create(sr, readerSettings))
             {
                 retval = xmlSer.Deserialize(reader);
             }
-            ms.Close();
+            sr.Close();
             return retval;
         }
 

@@ -46,7 +46,7 @@ namespace WashAndGo
         {
             string backupPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             // The result always ends with a separator before the fixed subfolder is appended.
-            if (!backupPath.EndsWith("/"))
+            if (!backupPath.EndsWith(@"\"))
                 backupPath = backupPath.Insert(backupPath.Length, @"\");
             backupPath = backupPath.Insert(backupPath.Length, @"Obrotia\WashAndGo\Backups\");
             return backupPath;

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Xml.Serialization;
 using WashAndGo;
+using WashAndGo.Dialog;
 using WashAndGo.Dialog.Schedule;
 using Xunit;
 
@@ -24,6 +27,19 @@ public class WashAndGoTests
         Assert.Equal(Container.Types.Weekly, back.Type);
         Assert.Equal(new[] { 18, 30, 2 }, new[] { back.Hour, back.Minute, back.Interval });
         Assert.Equal(new[] { DayOfWeek.Monday, DayOfWeek.Friday }, back.Days.ToArray());
+    }
+
+    [Fact]
+    public void ExceptionsTextDeclaringItsEncodingIsRead()
+    {
+        // As a StringWriter writes it, the text declares utf-16.
+        var list = new List<SearchException> { new SearchException { Text = "Eigene Dateien\\B\u00fcro", IsChecked = true } };
+        var writer = new StringWriter();
+        new XmlSerializer(list.GetType()).Serialize(writer, list);
+
+        var back = (List<SearchException>)SerializationHelper.Deserialize(typeof(List<SearchException>), writer.ToString());
+
+        Assert.Equal("Eigene Dateien\\B\u00fcro", back.Single().Text);
     }
 
     [Fact]

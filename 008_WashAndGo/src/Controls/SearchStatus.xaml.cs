@@ -118,6 +118,19 @@ namespace WashAndGo.Controls
             _timer = new System.Timers.Timer(LONG_INTERVAL);
             _timer.Elapsed += UpdateCount;
             _timer.Start();
+
+            // The running timer and the static event hold this control; both are let go while it is
+            // out of the tree, so a discarded control can be freed, and taken up again on return.
+            Unloaded += (s, e) => { _timer.Stop(); Settings.LanguageChanged -= langHandler; };
+            Loaded += (s, e) =>
+            {
+                if (!_timer.Enabled)
+                {
+                    Settings.LanguageChanged += langHandler;
+                    setLang();
+                    _timer.Start();
+                }
+            };
         }
 
         ~SearchStatus ()

@@ -48,7 +48,8 @@ namespace WashAndGo.Controls
             {
                 if (e.NewValue < e.OldValue)
                 {
-                    m_scrollBar.Value = Value - 1;
+                    // From the old whole value: Value already reads the lowered one, 4.9 as 4.
+                    m_scrollBar.Value = (int)e.OldValue - 1;
                 }
                 else if (e.NewValue > e.OldValue)
                 {

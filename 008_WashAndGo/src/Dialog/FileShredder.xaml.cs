@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
@@ -35,7 +36,10 @@ namespace WashAndGo.Dialog
             
             Shredder.Shredder.ProgressChanged += new Shredder.Shredder.ShredderProgressDelegate(m_shredder_ProgressChanged);
             
-            Settings.LanguageChanged += delegate(object e, EventArgs o) { setLang(); };
+            EventHandler langHandler = delegate(object e, EventArgs o) { setLang(); };
+            Settings.LanguageChanged += langHandler;
+            // The static events would keep a closed window alive; it is let go when it closes.
+            Closed += delegate { Shredder.Shredder.ProgressChanged -= m_shredder_ProgressChanged; Settings.LanguageChanged -= langHandler; };
 
             setLang();
         }
@@ -155,12 +159,13 @@ namespace WashAndGo.Dialog
            	
             ThreadPool.QueueUserWorkItem(delegate
                                               {
-                  ItemCollection itemList =  null;
+                  List<ListItem> itemList =  null;
 
                                                   Dispatcher.Invoke(new ThreadStart(delegate
                                                                                         {
                                                                                             m_info.Visibility = Visibility.Visible;
-                                                                                            itemList = m_listBox.Items;
+                                                                                            // A copy, as the item collection may only be read on this thread.
+                                                                                            itemList = m_listBox.Items.Cast<ListItem>().ToList();
                                                                                             m_progressBar.Value = 0;
                                                                                         }));
             try

@@ -62,7 +62,7 @@ namespace WashAndGo.Dialog
 			m_client.DownloadFileCompleted += new AsyncCompletedEventHandler(m_client_DownloadFileCompleted);
 			m_client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(m_client_DownloadProgressChanged);
 			
-			m_client.DownloadFileAsync(new Uri("http://download.example/FolderVisualizer.zip"), m_zipFile);
+			m_client.DownloadFileAsync(new Uri("https://download.example/FolderVisualizer.zip"), m_zipFile);
 			
 			Settings.LanguageChanged += delegate(object e, EventArgs o) { setLang(); };
 
@@ -134,7 +134,21 @@ namespace WashAndGo.Dialog
 											catch (IOException)
 											{
 												Thread.Sleep(5000);
-												zipHelper.Restore(path, ref createNew, true, null);
+												try
+												{
+													zipHelper.Restore(path, ref createNew, true, null);
+												}
+												catch (IOException ex)
+												{
+													// The second failure closes the dialog as a failed download does.
+													Dispatcher.Invoke(new ThreadStart(delegate
+													                                  {
+													                                  	MessageBox.Show(ex.Message, Settings.Language.GetEntry("msgtitle.error"), MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+													                                  	Cursor = Cursors.Arrow;
+													                                  	DialogResult = false;
+													                                  }));
+													return;
+												}
 											}
 											
 											Dispatcher.Invoke(new ThreadStart(delegate

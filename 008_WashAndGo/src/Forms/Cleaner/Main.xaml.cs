@@ -209,8 +209,14 @@ namespace WashAndGo.Forms.Cleaner
 
             // The browser check comes before CreateBackup and CreateClean. Browsers are closed, or
             // their trace IDs put on the search's temporary blacklist, before the backup or
-            // cleaner is built from the search.
-            CheckForRunningBrowsers();
+            // cleaner is built from the search. If the user closes WashAndGo instead, nothing is
+            // backed up or cleaned, and the screen waits as after a scan.
+            if (!CheckForRunningBrowsers())
+            {
+                m_buttons.Visibility = Visibility.Visible;
+                Clean = new RecleanEventHandler(reclean);
+                return;
+            }
 
             if (Settings.UseBackups)
             {
@@ -355,7 +361,10 @@ namespace WashAndGo.Forms.Cleaner
             }
         }
 
-        private void CheckForRunningBrowsers()
+        /// <summary>
+        /// False when the user chose to close WashAndGo.
+        /// </summary>
+        private bool CheckForRunningBrowsers()
         {
             // A single process snapshot serves every browser check, so IsRunning and Kill below
             // refer to the same moment.
@@ -428,7 +437,7 @@ namespace WashAndGo.Forms.Cleaner
                         case CloseBrowser.Actions.CloseWashAndGo:
                             {
                                 MainWindow.Handle.Close();
-                                break;
+                                return false;
                             }
                         case CloseBrowser.Actions.IgnoreBrowser:
                             {
@@ -469,6 +478,7 @@ namespace WashAndGo.Forms.Cleaner
                     }
                 }
             }
+            return true;
         }
 
         private void m_backup_StatusChanged(object sender, EventArgs e)
@@ -695,9 +705,9 @@ namespace WashAndGo.Forms.Cleaner
             // Clearing Clean while a rescan runs means outside callers cannot start another one.
             // Search_StatusChanged or m_cleaner_Finished set it again.
             Clean = null;
-            // With Force set, Search_StatusChanged starts cleaning on its own once the new search
-            // is Done, then clears the flag.
-            Force = true;
+            // With force, Search_StatusChanged starts cleaning on its own once the new search is
+            // Done, then clears the flag; without, it waits for the user's click.
+            Force = force;
             // Clean can be invoked from outside, so the controls are reset on the UI thread.
             Dispatcher.Invoke(new System.Threading.ThreadStart(() =>
                 {
