@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using AbLogger;
@@ -10,6 +11,7 @@ using ChuckCore.Model.Datatypes;
 using ChuckCore.Model.Enums;
 using ChuckCore.Model.Patterns;
 using ChuckCore.Perform;
+using ChuckCore.Perform.Sqlite;
 using ChuckCore.Perform.StateFactories;
 using Ionic.Zip;
 using Microsoft.Win32;
@@ -37,14 +39,19 @@ namespace ChuckCore.Tests
             Directory.Delete(_dir, true);
         }
 
-        private ActionPerformer Load(params CPattern[] patterns)
+        private string Save(params CPattern[] patterns)
         {
             var path = Path.Combine(_dir, "patterns.xml");
             using (var stream = File.Create(path))
             {
                 DescriptionFileLoader.CreateSerializer().Serialize(stream, patterns.ToList());
             }
-            var performer = new ActionPerformer(Log, path, "test") { InvokeEventsSynchronus = true };
+            return path;
+        }
+
+        private ActionPerformer Load(params CPattern[] patterns)
+        {
+            var performer = new ActionPerformer(Log, Save(patterns), "test") { InvokeEventsSynchronus = true };
             // The groups run on the results of a scan.
             performer.Execute(new object());
             return performer;
@@ -146,6 +153,38 @@ namespace ChuckCore.Tests
         }
 
         [Fact]
+        public void DeleteGroupRunsAfterABackupThatCouldNotStart()
+        {
+            var filePattern = new CFilePattern("tmp", new List<CDirectoryPattern>(), new List<string> { "*.tmp" });
+            var performer = Load(Group("backup", Action.BACKUP, null, filePattern), Group("delete", Action.DELETE, null, filePattern), filePattern);
+            performer.BackupDestionationDirectory = new DirectoryInfo(Path.Combine(_dir, "missing"));
+            var file = MakeFile("a.tmp");
+            AddFileState(performer, "backup", file);
+            AddFileState(performer, "delete", file);
+
+            Assert.Throws<ArgumentException>(() => performer.ExecuteGroupWithName(new object(), "backup"));
+            var delete = System.Threading.Tasks.Task.Run(() => performer.ExecuteGroupWithName(new object(), "delete"));
+
+            Assert.True(delete.Wait(TimeSpan.FromSeconds(10)));
+            Assert.False(File.Exists(file));
+        }
+
+        [Fact]
+        public void BackupAbortedWhileSavingReturns()
+        {
+            var filePattern = new CFilePattern("tmp", new List<CDirectoryPattern>(), new List<string> { "*.tmp" });
+            var performer = Load(Group("backup", Action.BACKUP, null, filePattern), filePattern);
+            performer.BackupDestionationDirectory = Directory.CreateDirectory(Path.Combine(_dir, "backups"));
+            performer.MaxBackupFileSize = long.MaxValue;
+            AddFileState(performer, "backup", MakeFile("a.tmp", new string('x', 1 << 20)));
+            performer.Compressing += (sender, e) => performer.Abort();
+
+            var backup = System.Threading.Tasks.Task.Run(() => performer.ExecuteGroupWithName(new object(), "backup"));
+
+            Assert.True(backup.Wait(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
         public void FileContentGroupRewritesTheMatchingContent()
         {
             var filePattern = new CFilePattern("txt", new List<CDirectoryPattern>(), new List<string> { "*.txt" });
@@ -183,6 +222,40 @@ namespace ChuckCore.Tests
                 using (var key = Registry.CurrentUser.OpenSubKey(keyPath))
                 {
                     Assert.Equal("new", key.GetValue("Setting"));
+                }
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(keyPath);
+            }
+        }
+
+        [Fact]
+        public void ScanAbortedBeforeItEndsRunsNoGroups()
+        {
+            var keyPath = @"Software\ChuckCoreTest\" + Guid.NewGuid().ToString("N");
+            using (var key = Registry.CurrentUser.CreateSubKey(keyPath))
+            {
+                key.SetValue("Setting", "old");
+            }
+            try
+            {
+                var category = new CCategoryPattern("app", null);
+                var keyPattern = new CRegistryPattern("key", new CRegistryKeyRegex(RegistryHiveTypes.HKEY_CURRENT_USER, keyPath), "Setting") { Category = category };
+                var dataPattern = new CRegistryDataPattern("data", keyPattern, RegistryValueKind.String, Action.CHANGE_REGISTRY_VALUES, "old", "new", false, false, null, null);
+                var path = Save(Group("registry", Action.CHANGE_REGISTRY_VALUES, null, keyPattern, dataPattern), category, keyPattern, dataPattern);
+                var performer = new ActionPerformer(Log, path, "test", true) { InvokeEventsSynchronus = true };
+                // The user aborts as the last scan step ends.
+                performer.ActionFinished += step =>
+                {
+                    if (step == ActionStep.SCANNING_FOR_REGISTRY_DATA) performer.Abort();
+                };
+
+                performer.Execute(new object());
+
+                using (var key = Registry.CurrentUser.OpenSubKey(keyPath))
+                {
+                    Assert.Equal("old", key.GetValue("Setting"));
                 }
             }
             finally
@@ -242,6 +315,35 @@ namespace ChuckCore.Tests
             Assert.Equal(0, new FileInfo(Path.Combine(box, "Junk")).Length);
             Assert.NotEqual(0, new FileInfo(Path.Combine(box, "Trash")).Length);
             Assert.True(File.Exists(profiles));
+        }
+
+        [Fact]
+        public void ContentScanGoesOnPastAFileThatIsGone()
+        {
+            var filePattern = new CFilePattern("txt", new List<CDirectoryPattern>(), new List<string> { "*.txt" });
+            var contentPattern = new CFileContentPattern("secret", filePattern, "secret", "", false, Action.REPLACE_REGEXES, 0, RegexFileInterpreterType.REGULAR_EXPRESSION);
+            var gone = new FileState(new FileInfo(Path.Combine(_dir, "gone.txt")), null, null, filePattern, false);
+            var present = new FileState(new FileInfo(MakeFile("b.txt", "secret")), null, null, filePattern, false);
+            var factory = new FileContentStateFactory(contentPattern, new List<FileState> { gone, present });
+
+            factory.ExecuteScanForPattern();
+
+            Assert.Same(present, factory.States.Single().FileState);
+        }
+
+        [Fact]
+        public void FailedSqliteChangeIsReportedToTheCaller()
+        {
+            // The helper logs through the engine's log.
+            new ActionPerformer(Log, new List<CPattern>(), null, "test");
+            using (var helper = new SqLiteHelper())
+            {
+                var connection = helper.OpenConnectionToFile(new FileInfo(Path.Combine(_dir, "history.sqlite")));
+                helper.ExecuteNonQuery(new SQLiteCommand("CREATE TABLE urls (id INTEGER PRIMARY KEY)", connection));
+                helper.ExecuteNonQuery(new SQLiteCommand("INSERT INTO urls VALUES (1)", connection));
+
+                Assert.Throws<SQLiteException>(() => helper.ExecuteNonQuery(new SQLiteCommand("INSERT INTO urls VALUES (1)", connection)));
+            }
         }
 
         [Fact]

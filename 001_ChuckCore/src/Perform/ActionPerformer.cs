@@ -82,9 +82,21 @@ namespace ChuckCore.Perform
                 .Select(contentState => contentState.FileState)
                 .ToList();
             filesToBeSaved.AddRange(contentFiles);
-            IBackup backup = BackupDestinationUri == null
-                ? new DotNetZipBackup(BackupDestionationDirectory)
-                : new DotNetZipBackup(BackupDestinationUri);
+            IBackup backup;
+            try
+            {
+                backup = BackupDestinationUri == null
+                    ? new DotNetZipBackup(BackupDestionationDirectory)
+                    : new DotNetZipBackup(BackupDestinationUri);
+            }
+            catch (Exception)
+            {
+                // A backup that cannot be created, e.g. for a missing destination directory, never
+                // raises CompressionFinished. The step is closed here, so a delete or replace group
+                // that follows does not wait for it in WaitForBackupToBeFinished.
+                InvokeActionFinished(ActionStep.CREATING_BACKUP);
+                throw;
+            }
             // Abort reads this field under lock(this) from another thread. Publishing it under the
             // same lock lets Abort reach the backup that is currently running.
             lock (this)
@@ -118,7 +130,8 @@ namespace ChuckCore.Perform
         }
 
         /// <summary>
-        /// Handles CompressionFinished. Only this handler ends the CREATING_BACKUP step.
+        /// Handles CompressionFinished. Once a backup is created, only this handler ends the
+        /// CREATING_BACKUP step.
         /// WaitForBackupToBeFinished therefore blocks until the backup reports completion, not
         /// merely until RunBackup returns.
         /// </summary>
@@ -380,8 +393,10 @@ namespace ChuckCore.Perform
             try
             {
                 var patternsScanResult = ScanSystemForPatterns(ignoredPatternIds);
-                // Abort is reset after the scan. A scan aborted during this call still returns
-                // partial results, and the group execution that follows runs normally.
+                // Abort is reset after the scan, so the groups can be run later. A scan aborted
+                // during this call still returns partial results, but its groups are not executed
+                // automatically.
+                bool scanAborted = _abort;
                 _abort = false;
                 _diskStates = patternsScanResult.DiskStates;
                 _directoryStates = patternsScanResult.DirectoryStates;
@@ -441,7 +456,7 @@ namespace ChuckCore.Perform
                     // Sorting decides the order of execution. A backup group, for example, has to
                     // run before the delete group that removes the same files.
                     groups.Sort(groupComparer);
-                    if (_automaticallyExecuteGroups)
+                    if (_automaticallyExecuteGroups && !scanAborted)
                     {
                         foreach (CGroup group in groups)
                         {

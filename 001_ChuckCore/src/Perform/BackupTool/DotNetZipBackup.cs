@@ -104,7 +104,7 @@ namespace ChuckCore.Perform.BackupTool
         #region GenerateBackupFileName
         private string GenerateBackupFileName()
         {
-            string name = "Backup_" + DateTime.Now.ToString("dd-MM-yyyy_hh-mm-ss") + ".bk";
+            string name = "Backup_" + DateTime.Now.ToString("dd-MM-yyyy_HH-mm-ss") + ".bk";
             return name;
         }
         #endregion

@@ -152,15 +152,16 @@ namespace ChuckCore.Perform.Shredder
                 var pair1 = pair;
                 System.Threading.ThreadPool.QueueUserWorkItem(c =>
                                             {
+                                                int filesCounter;
                                                 lock (_syncLock2)
                                                 {
-                                                    // The counter is read outside the lock below, so two
-                                                    // failures may report the same number.
-                                                    _filesCouner++;
+                                                    // The counter is read inside the lock, so each
+                                                    // failure reports its own number.
+                                                    filesCounter = ++_filesCouner;
                                                 }
                                                 foreach (IDeletableState s in pair1.Value)
                                                 {
-                                                    var e = new FileStateEventArgs(_pathsToStatesMapping, s, _filesCouner,
+                                                    var e = new FileStateEventArgs(_pathsToStatesMapping, s, filesCounter,
                                                                                    _filesGroup, _successGroup, _failedGroup,
                                                                                    _statesToBeDeletedCount, false);
                                                     InvokeDeletingData(e);
@@ -221,11 +222,12 @@ namespace ChuckCore.Perform.Shredder
                 foreach (IDeletableState variable in _pathsToStatesMapping[sfilepath])
                 {
 
+                    int filesCounter;
                     lock (_syncLock2)
                     {
-                        _filesCouner++;
+                        filesCounter = ++_filesCouner;
                     }
-                    var e = new FileStateEventArgs(_pathsToStatesMapping, variable, _filesCouner, _filesGroup, _successGroup, 
+                    var e = new FileStateEventArgs(_pathsToStatesMapping, variable, filesCounter, _filesGroup, _successGroup, 
                         _failedGroup, _statesToBeDeletedCount, true);
                     InvokeDeletingData(e);
                 }

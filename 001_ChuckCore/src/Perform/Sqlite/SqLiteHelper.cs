@@ -21,6 +21,7 @@ namespace ChuckCore.Perform.Sqlite
                     _connection = con;
                     con.DefaultTimeout = CONNECTION_DEFAULT_TIMEOUT;
                     _connectionOpened = false;
+                    _openException = null;
                     // Opens on a separate thread so a hung Open cannot block the caller past the
                     // poll below.
                     new Thread(OpenConnectionThread).Start();
@@ -30,9 +31,13 @@ namespace ChuckCore.Perform.Sqlite
                     for (int i = 0; i < 50; i++)
                     {
                         Thread.Sleep(100);
-                        if (_connectionOpened)
+                        if (_connectionOpened || _openException != null)
                             break;
                     }
+
+                    // The open thread's own error reaches the caller instead of a timeout.
+                    if (_openException != null)
+                        throw _openException;
 
                     if (!_connectionOpened)
                     {
@@ -55,6 +60,7 @@ namespace ChuckCore.Perform.Sqlite
         }
 
         private bool _connectionOpened;
+        private Exception _openException;
         private SQLiteConnection _connection;
 
 
@@ -69,12 +75,12 @@ namespace ChuckCore.Perform.Sqlite
                 }
                 catch (SQLiteException e)
                 {
-                    // Busy is logged at once with no retry; other errors are retried with 300 ms
-                    // pauses, up to 5 tries.
-                    if (i > 3 || e.ResultCode == SQLiteErrorCode.Busy)
+                    // Busy is retried with 300 ms pauses, up to 5 tries; other errors, and busy on
+                    // the last try, are logged and thrown, so the caller sees the change failed.
+                    if (i > 3 || e.ResultCode != SQLiteErrorCode.Busy)
                     {
                         ActionPerformer.Log.LogException("Error executing sqlite command", e);
-                        break;
+                        throw;
                     }
                     Thread.Sleep(300);
                 }
@@ -121,13 +127,13 @@ namespace ChuckCore.Perform.Sqlite
                     return;
                 }
                 _connection.Open();
-                // Stays false if Open throws, so Open reports a timeout rather than the real
-                // error, which is only logged.
+                // Stays false if Open throws; the error is then kept for Open to throw.
                 _connectionOpened = true;
             }
             catch (Exception ex)
             {
                 ActionPerformer.Log.LogException( ex);
+                _openException = ex;
             }
         }
 

@@ -19,8 +19,8 @@ namespace ChuckCore.Perform.StateFactories {
         internal override void ExecuteScanForPattern() {
             InvokeScanStarted();
             var matchingDiskNames = GetMatchingDiskNames();
-            // With no matching names the scan finishes at once; past this point the method never
-            // raises the finished event itself.
+            // With no matching names the scan finishes at once; otherwise it finishes after the
+            // disk states are added.
             if (matchingDiskNames.Count == 0) {
                 InvokeScanFinished();
                 return;
@@ -52,6 +52,7 @@ namespace ChuckCore.Perform.StateFactories {
                 var diskState = new DiskState(currentDriveLetter, driveToDeviceTypeMapping[currentDriveLetter], driveToWritableMapping[currentDriveLetter], Pattern);
                 AddState(diskState, true);
             }
+            InvokeScanFinished();
         }
 
         /// <summary>

@@ -38,9 +38,8 @@ namespace ChuckCore.Perform.StateFactories {
                     try
                     {
                         var fi = fileState.FileInfoObject;
-                        // A missing file ends the whole scan, not just this file, so later files
-                        // are never checked.
-                        if (!fi.Exists) return;
+                        // A missing file gets no state; the scan goes on with the next file.
+                        if (!fi.Exists) continue;
                         bool fileContainsRegex;
                         int fileContentEntries;
                         long fileContentSize;

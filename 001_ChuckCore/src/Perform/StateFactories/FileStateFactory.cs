@@ -211,9 +211,9 @@ namespace ChuckCore.Perform.StateFactories {
             // maps to the root.
             string path = string.IsNullOrEmpty(fi.DirectoryName) ? @"\" : fi.DirectoryName.Substring(2);
 
-            // Reuses an existing state for the same path, compared ignoring case, even if it came
-            // from another disk or directory pattern.
-            foreach (var directoryState in DirectoryStates.Where(directoryState => directoryState.Path.Equals(path, StringComparison.CurrentCultureIgnoreCase)))
+            // Reuses an existing state for the same path on the same disk, compared ignoring case,
+            // even if it came from another directory pattern.
+            foreach (var directoryState in DirectoryStates.Where(directoryState => directoryState.Disk == diskState && directoryState.Path.Equals(path, StringComparison.CurrentCultureIgnoreCase)))
                 return directoryState;
 
             var newDirectoryState = new DirectoryState(diskState, path, directoryPattern);

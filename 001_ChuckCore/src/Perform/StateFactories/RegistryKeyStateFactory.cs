@@ -85,7 +85,11 @@ namespace ChuckCore.Perform.StateFactories
 				//if we are at the end of the subkey array then we should create a state with the given RegKey
 				if (currentSeachLevel >= subkeys.Length)
 				{
+					int statesCount = States.Count;
 					CreateStateFromKey(baseKey);
+					// A key that no state holds, e.g. excluded or lacking the value, is closed.
+					if (States.Count == statesCount)
+						baseKey.Close();
 					return;
 				}
 
@@ -106,6 +110,10 @@ namespace ChuckCore.Perform.StateFactories
 							var subKey = baseKey.OpenSubKey(subkeyName);
 							if (subKey != null)
 								RecursivelyFollowSubkeys(subKey, subkeys, currentSeachLevel + 1);
+							// A key above the last segment is only passed through; a key of the last
+							// segment may be held by a state and stays open.
+							if (subKey != null && currentSeachLevel + 1 < subkeys.Length)
+								subKey.Close();
 						}
 					}
 				}
@@ -117,6 +125,8 @@ namespace ChuckCore.Perform.StateFactories
 						return;
 
 					RecursivelyFollowSubkeys(subKey, subkeys, currentSeachLevel + 1);
+					if (currentSeachLevel + 1 < subkeys.Length)
+						subKey.Close();
 				}
 			}
 			catch (Exception ex)
