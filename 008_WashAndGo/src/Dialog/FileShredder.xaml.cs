@@ -70,7 +70,8 @@ namespace WashAndGo.Dialog
         /// </summary>
         void m_shredder_ProgressChanged()
         {
-            Dispatcher.Invoke(new ThreadStart(delegate
+            // Not waited for: Cancel's Abort holds the UI thread until the shredder thread ends.
+            Dispatcher.BeginInvoke(new ThreadStart(delegate
             {
                 m_progressBar.Value = Shredder.Shredder.ShredderProgress;
             }));
