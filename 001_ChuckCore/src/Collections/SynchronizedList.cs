@@ -116,9 +116,8 @@ namespace ChuckCore.Collections
         {
             lock (_syncLock)
             {
-                // Answers by hash code alone, so an unequal item with a matching hash counts as
-                // contained, and after one of two equal items is removed this returns false.
-                return _dict.ContainsKey(obj.GetHashCode());
+                // Answered from the list, since the dictionary keeps one entry per hash code.
+                return _lst.Contains(obj);
             }
         }
 
@@ -244,8 +243,6 @@ namespace ChuckCore.Collections
             {
                 lock (_syncLock)
                 {
-                    // The item being replaced keeps its dictionary entry, so Contains may still
-                    // report it.
                     _lst[index] = value;
 
                     var hash = value.GetHashCode();

@@ -251,6 +251,8 @@ namespace ChuckCore.Helpers
                     try
                     {
                         var subdirs = GetSubtreeOfDirectory(fittingSubdir);
+                        // The subtree starts with the fitting subdir, which is already listed.
+                        subdirs.Remove(fittingSubdir);
                         retVal.AddRange(subdirs);
                     }
                     catch (Exception ex)

@@ -73,8 +73,8 @@ namespace ChuckCore.Helpers
             Add(PROGRAMME_X86_2, Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86));
             Add(PROGRAMFILES_X86, Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86));
             Add(PROGRAMFILES_X86_2, Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86));
-            Add(PROGRAMDATA, Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles));
-            Add(PROGRAMDATA_X86, Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86));
+            Add(PROGRAMDATA, Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+            Add(PROGRAMDATA_X86, Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
             Add(WINDIR, Environment.GetFolderPath(Environment.SpecialFolder.Windows));
             Add(STARTUPPATH, Application.StartupPath);
             // Only the drive letter of the system directory is used, so "c:\windows\system32"
@@ -227,7 +227,8 @@ namespace ChuckCore.Helpers
                     }
 
                 }
-
+                // The other tokens were expanded by the recursion above.
+                break;
             }
             return retval;
         }
@@ -292,7 +293,7 @@ namespace ChuckCore.Helpers
 
             // An ini reference has the form "file.ini\section\key". The character after ".ini" may
             // also be "|", matching IniRegex.
-            if (registryKeyOrIniFileContent.ToLowerInvariant().Contains(".ini" + @"\"))
+            if (Regex.IsMatch(registryKeyOrIniFileContent, @"\.ini[\|\\]", RegexOptions.IgnoreCase))
             {
                 return GetIniFileContent(registryKeyOrIniFileContent);
             }

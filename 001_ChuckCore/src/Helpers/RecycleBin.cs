@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 
 namespace ChuckCore.Helpers
@@ -14,10 +15,12 @@ namespace ChuckCore.Helpers
 		public static extern int SHQueryRecycleBin(
 			[MarshalAs(UnmanagedType.LPTStr)] string pszRootPath, ref SHQUERYRBINFO pSHQueryRBInfo);
 
+		// The native struct is packed in 32-bit processes, while in 64-bit ones i64Size starts at
+		// offset 8; a pointer-sized cbSize gives both layouts.
 		[StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Unicode)]
 		public struct SHQUERYRBINFO
 		{
-			public int cbSize;
+			public IntPtr cbSize;
 			public ulong i64Size;
 			public ulong i64NumItems;
 		} ;
@@ -34,11 +37,12 @@ namespace ChuckCore.Helpers
 
 			SHQUERYRBINFO SHQueryRBInfo = new SHQUERYRBINFO();
 
-			SHQueryRBInfo.cbSize = Marshal.SizeOf(SHQueryRBInfo.GetType());
+			SHQueryRBInfo.cbSize = (IntPtr)Marshal.SizeOf(SHQueryRBInfo.GetType());
 
 			int hResult = SHQueryRecycleBin(null, ref SHQueryRBInfo);
+			Marshal.ThrowExceptionForHR(hResult);
 
-			return hResult == 0 ? (long)SHQueryRBInfo.i64Size : hResult;
+			return (long)SHQueryRBInfo.i64Size;
 		}
 
 		/// <summary>

@@ -15,7 +15,7 @@ namespace ChuckCore.Model.Datatypes
 				RegistryHiveTypes.HKEY_CURRENT_USER,
 				RegistryHiveTypes.HKEY_LOCAL_MACHINE,
 				RegistryHiveTypes.HKEY_USERS,
-				RegistryHiveTypes.PERFORMANCE_DATA,
+				RegistryHiveTypes.HKEY_PERFORMANCE_DATA,
 			};
 
 		public static bool StringIsRegistyKey(string str)
@@ -62,7 +62,7 @@ namespace ChuckCore.Model.Datatypes
 					return Registry.LocalMachine;
 				case RegistryHiveTypes.HKEY_USERS:
 					return Registry.Users;
-				case RegistryHiveTypes.PERFORMANCE_DATA:
+				case RegistryHiveTypes.HKEY_PERFORMANCE_DATA:
 					return Registry.PerformanceData;
 				default:
 					throw new NotImplementedException("Registry hive of type '" + registryHive + "' is unknown.");

@@ -207,11 +207,11 @@ namespace ChuckCore.Model.Patterns
                 }
 
                 var resolvedPaths = FilePathHelper.ReplacePathPlaceholders(condition);
-                // A condition whose placeholders resolve to nothing fails the whole check at once,
-                // even if later conditions would have matched.
+                // A condition whose placeholders resolve to nothing does not match; the later
+                // conditions are still checked.
                 if (resolvedPaths.Count == 0)
                 {
-                    return false;
+                    continue;
                 }
 
                 if (resolvedPaths.Any(CheckFileOrRegistryKeyOk))

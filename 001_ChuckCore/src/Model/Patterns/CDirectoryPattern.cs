@@ -106,8 +106,7 @@ namespace ChuckCore.Model.Patterns
                 {
                     if (categoryPattern == _category)
                     {
-                        // Clears only the field, so CategoryId keeps the old Id.
-                        _category = null;
+                        Category = null;
                     }
                 }
             }
@@ -141,8 +140,7 @@ namespace ChuckCore.Model.Patterns
             {
                 return false;
             }
-            // Throws when Category is null and the dictionary is not empty.
-            return Category.IsBlacklisted(ignoredPatternIds);
+            return Category != null && Category.IsBlacklisted(ignoredPatternIds);
         }
 
         public bool IsWhitelisted(IEnumerable<long> onlySearchThesePatterns)
@@ -152,12 +150,12 @@ namespace ChuckCore.Model.Patterns
                 return true;
             }
 
-            return Category.IsWhitelisted(onlySearchThesePatterns);
+            return Category != null && Category.IsWhitelisted(onlySearchThesePatterns);
         }
 
         public bool IsNeededKeyOrFileStringExisting()
         {
-            return Category.IsNeededKeyOrFileStringExisting();
+            return Category == null || Category.IsNeededKeyOrFileStringExisting();
         }
     }
 }

@@ -164,9 +164,9 @@ namespace ChuckCore.Model.Patterns
 
         public bool HasChildInTree(CGroup cGroup)
         {
-            return Id == cGroup.Id || ChildGroups.Any(
+            return Id == cGroup.Id || (ChildGroups != null && ChildGroups.Any(
                 categoryPattern =>
-                categoryPattern.HasChildInTree(cGroup));
+                categoryPattern.HasChildInTree(cGroup)));
         }
 
 
@@ -265,11 +265,12 @@ namespace ChuckCore.Model.Patterns
                 return;
             }
 
-            // Locks are taken in old-then-new order; two calls moving between the same two groups
-            // in opposite directions can each hold one lock and wait on the other.
-            lock (oldGroup.States)
+            // Locks are taken in Id order, so two calls moving between the same two groups in
+            // opposite directions wait for each other instead of each holding one lock.
+            var firstGroup = oldGroup.Id <= newGroup.Id ? oldGroup : newGroup;
+            lock (firstGroup.States)
             {
-                lock (newGroup.States)
+                lock ((firstGroup == oldGroup ? newGroup : oldGroup).States)
                 {
                     oldGroup.States.Remove(state);
                     // Stops duplicates when the state is already in the target group.

@@ -37,7 +37,7 @@ namespace ChuckCore.Model.Patterns {
     {
         // Returns the key's ToString text, which names the key path, not any value stored in it;
         // null when the key does not exist.
-        var key = GetKey();
+        using var key = GetKey();
         var val = key == null ? null : key.ToString();
         return val;
     }

@@ -86,8 +86,7 @@ namespace ChuckCore.Model.Patterns {
     public void RemoveReferences(CPattern patternToBeRemoved) {
       var pattern = patternToBeRemoved as CCategoryPattern;
       if (pattern != null && Category != null && pattern == Category) {
-        // Only the field is cleared; CategoryId keeps the old id.
-        _category = null;
+        Category = null;
       }
     }
 
@@ -97,7 +96,7 @@ namespace ChuckCore.Model.Patterns {
     /// <returns>the key value</returns>
     public string GetKeyValue()
     {
-        var key = RegistryKeyRegex.GetKey();
+        using var key = RegistryKeyRegex.GetKey();
         if (key == null)
             return null;
         // Without a value name there is no value to read, so an exception is thrown, but only
@@ -116,17 +115,17 @@ namespace ChuckCore.Model.Patterns {
     public bool IsBlacklisted(IDictionary<long,bool> ignoredPatternIds) {
       if (ignoredPatternIds == null)
         return false;
-      // An empty dictionary means nothing is blacklisted; otherwise Category must be set.
-      return ignoredPatternIds.Count != 0 && Category.IsBlacklisted(ignoredPatternIds);
+      // An empty dictionary means nothing is blacklisted; a pattern without a category is not either.
+      return ignoredPatternIds.Count != 0 && Category != null && Category.IsBlacklisted(ignoredPatternIds);
     }
 
     public bool IsWhitelisted(IEnumerable<long> onlySearchThesePatterns) {
-      // A null filter means every pattern is searched; otherwise Category must be set.
-      return onlySearchThesePatterns == null || Category.IsWhitelisted(onlySearchThesePatterns);
+      // A null filter means every pattern is searched; otherwise the category must be listed.
+      return onlySearchThesePatterns == null || (Category != null && Category.IsWhitelisted(onlySearchThesePatterns));
     }
 
     public bool IsNeededKeyOrFileStringExisting() {
-      return Category.IsNeededKeyOrFileStringExisting();
+      return Category == null || Category.IsNeededKeyOrFileStringExisting();
     }
   }
 }

@@ -40,7 +40,7 @@ namespace ChuckCore.Model.Patterns
 						string s = filePathRegex.Remove(0, i + 1);
 						string[] split = s.Split('|');
 						var cKeyRegex = new CRegistryKeyRegex(registryHiveTypes, split[0]);
-						var cRegistryPattern = new CRegistryPattern(filePathRegex, cKeyRegex, split[1]);
+						var cRegistryPattern = new CRegistryPattern(filePathRegex, cKeyRegex, split.Length > 1 ? split[1] : null);
                     	RegistryKeyRegex = cRegistryPattern;
 						return;
 					}
@@ -54,7 +54,7 @@ namespace ChuckCore.Model.Patterns
 						string s = registryPartOfPath.Remove(0, i + 1);
 						string[] split = s.Split('|');
 						var cKeyRegex = new CRegistryKeyRegex(registryHiveTypes, split[0]);
-						var cRegistryPattern = new CRegistryPattern(filePathRegex, cKeyRegex, split[1]);
+						var cRegistryPattern = new CRegistryPattern(filePathRegex, cKeyRegex, split.Length > 1 ? split[1] : null);
                     	RegistryKeyRegex = cRegistryPattern;
 						break;
 					}

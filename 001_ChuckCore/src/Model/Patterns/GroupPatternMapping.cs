@@ -84,12 +84,12 @@ namespace ChuckCore.Model.Patterns
         }
 
         /// <summary>
-        /// Works on the live list from GetGroupsForPattern; RemoveMapping shrinks that list while
-        /// foreach is enumerating it, which throws once a second group is reached.
+        /// Works on a copy of the list from GetGroupsForPattern, because RemoveMapping shrinks that
+        /// list.
         /// </summary>
         public void RemoveMapping(CPattern pattern)
         {
-            var groups = GetGroupsForPattern(pattern);
+            var groups = GetGroupsForPattern(pattern).ToList();
             foreach (var cGroup in groups)
             {
                 RemoveMapping(cGroup, pattern);

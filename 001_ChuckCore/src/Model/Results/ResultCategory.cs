@@ -49,12 +49,14 @@ namespace ChuckCore.Model.Results
 		}
 
         /// <summary>
-        /// Empty list.
+        /// Removes the states that are not in the group, and the categories left empty.
         /// </summary>
         /// <param name="group">The group.</param>
 	    public void TruncateForGroup(CGroup group)
         {
             var removeCahildCategoryList = new List<ResultCategory>();
+            // only the states of the group stay
+            _childStates.RemoveAll(state => !group.States.Contains(state));
            
             // iterate through all child categories
             foreach (ResultCategory resCategory in _childCategories)
