@@ -214,48 +214,26 @@ namespace ChuckCore.Tests
                 var category = new CCategoryPattern("app", null);
                 var keyPattern = new CRegistryPattern("key", new CRegistryKeyRegex(RegistryHiveTypes.HKEY_CURRENT_USER, keyPath), "Setting") { Category = category };
                 var dataPattern = new CRegistryDataPattern("data", keyPattern, RegistryValueKind.String, Action.CHANGE_REGISTRY_VALUES, "old", "new", false, false, null, null);
-                var performer = Load(Group("registry", Action.CHANGE_REGISTRY_VALUES, null, keyPattern, dataPattern), category, keyPattern, dataPattern);
+                var patterns = new CPattern[] { Group("registry", Action.CHANGE_REGISTRY_VALUES, null, keyPattern, dataPattern), category, keyPattern, dataPattern };
+                // A scan the user aborts as its last step ends runs no groups, even automatically.
+                var aborted = new ActionPerformer(Log, Save(patterns), "test", true) { InvokeEventsSynchronus = true };
+                aborted.ActionFinished += step =>
+                {
+                    if (step == ActionStep.SCANNING_FOR_REGISTRY_DATA) aborted.Abort();
+                };
+                aborted.Execute(new object());
+                using (var key = Registry.CurrentUser.OpenSubKey(keyPath))
+                {
+                    Assert.Equal("old", key.GetValue("Setting"));
+                }
 
+                var performer = Load(patterns);
                 Assert.Single(Named(performer, "registry").States.OfType<RegistryDataState>());
                 performer.ExecuteGroupWithName(new object(), "registry");
 
                 using (var key = Registry.CurrentUser.OpenSubKey(keyPath))
                 {
                     Assert.Equal("new", key.GetValue("Setting"));
-                }
-            }
-            finally
-            {
-                Registry.CurrentUser.DeleteSubKeyTree(keyPath);
-            }
-        }
-
-        [Fact]
-        public void ScanAbortedBeforeItEndsRunsNoGroups()
-        {
-            var keyPath = @"Software\ChuckCoreTest\" + Guid.NewGuid().ToString("N");
-            using (var key = Registry.CurrentUser.CreateSubKey(keyPath))
-            {
-                key.SetValue("Setting", "old");
-            }
-            try
-            {
-                var category = new CCategoryPattern("app", null);
-                var keyPattern = new CRegistryPattern("key", new CRegistryKeyRegex(RegistryHiveTypes.HKEY_CURRENT_USER, keyPath), "Setting") { Category = category };
-                var dataPattern = new CRegistryDataPattern("data", keyPattern, RegistryValueKind.String, Action.CHANGE_REGISTRY_VALUES, "old", "new", false, false, null, null);
-                var path = Save(Group("registry", Action.CHANGE_REGISTRY_VALUES, null, keyPattern, dataPattern), category, keyPattern, dataPattern);
-                var performer = new ActionPerformer(Log, path, "test", true) { InvokeEventsSynchronus = true };
-                // The user aborts as the last scan step ends.
-                performer.ActionFinished += step =>
-                {
-                    if (step == ActionStep.SCANNING_FOR_REGISTRY_DATA) performer.Abort();
-                };
-
-                performer.Execute(new object());
-
-                using (var key = Registry.CurrentUser.OpenSubKey(keyPath))
-                {
-                    Assert.Equal("old", key.GetValue("Setting"));
                 }
             }
             finally
