@@ -165,8 +165,8 @@ namespace ChuckCore.Model.Patterns
         public bool HasChildInTree(CGroup cGroup)
         {
             return Id == cGroup.Id || (ChildGroups != null && ChildGroups.Any(
-                categoryPattern =>
-                categoryPattern.HasChildInTree(cGroup)));
+                childGroup =>
+                childGroup.HasChildInTree(cGroup)));
         }
 
 
@@ -176,10 +176,10 @@ namespace ChuckCore.Model.Patterns
         /// </summary>
         public void SetAsParentInChildGroups()
         {
-            foreach (var cChildCategory in ChildGroups)
+            foreach (var childGroup in ChildGroups)
             {
-                cChildCategory._parentGroup = this;
-                cChildCategory.SetAsParentInChildGroups();
+                childGroup._parentGroup = this;
+                childGroup.SetAsParentInChildGroups();
             }
         }
 

@@ -18,9 +18,9 @@ namespace ChuckCore.Model.Results {
 
     public IEnumerable<CGroup> Groups {
       get {
-        var r = new SynchronizedList<CGroup>();
-        r.AddRange(_groupStateMapping.Keys.ToList());
-        return r;
+        var groups = new SynchronizedList<CGroup>();
+        groups.AddRange(_groupStateMapping.Keys.ToList());
+        return groups;
       }
     }
 
@@ -56,33 +56,33 @@ namespace ChuckCore.Model.Results {
         CPattern pattern = ds.DirectoryPattern;
         // True when the pattern already has a list; then the state is appended to that list and
         // the dictionary is left as is.
-        bool hasToBeAdded = _patternStateMapping.ContainsKey(pattern);
-        IList<AbstractState> states = hasToBeAdded ? _patternStateMapping[pattern] : new SynchronizedList<AbstractState>();
+        bool patternKnown = _patternStateMapping.ContainsKey(pattern);
+        IList<AbstractState> states = patternKnown ? _patternStateMapping[pattern] : new SynchronizedList<AbstractState>();
         // A state reported twice for the same pattern is stored only once.
         if (!states.Contains(ds)) {
           states.Add(ds);
         }
-        if (!hasToBeAdded)
+        if (!patternKnown)
           _patternStateMapping.Add(pattern, states);
       }
-      foreach (FileState ds in fileStates) {
-        CPattern pattern = ds.FilePattern;
-        bool hasToBeAdded = _patternStateMapping.ContainsKey(pattern);
-        IList<AbstractState> states = hasToBeAdded ? _patternStateMapping[pattern] : new SynchronizedList<AbstractState>();
-        if (!states.Contains(ds)) {
-          states.Add(ds);
+      foreach (FileState fileState in fileStates) {
+        CPattern pattern = fileState.FilePattern;
+        bool patternKnown = _patternStateMapping.ContainsKey(pattern);
+        IList<AbstractState> states = patternKnown ? _patternStateMapping[pattern] : new SynchronizedList<AbstractState>();
+        if (!states.Contains(fileState)) {
+          states.Add(fileState);
         }
-        if (!hasToBeAdded)
+        if (!patternKnown)
           _patternStateMapping.Add(pattern, states);
       }
       foreach (RegistryKeyState registryKeyState in registryKeyStates) {
         CPattern pattern = registryKeyState.RegistryKeyPattern;
-        bool hasToBeAdded = _patternStateMapping.ContainsKey(pattern);
-        IList<AbstractState> states = hasToBeAdded ? _patternStateMapping[pattern] : new SynchronizedList<AbstractState>();
+        bool patternKnown = _patternStateMapping.ContainsKey(pattern);
+        IList<AbstractState> states = patternKnown ? _patternStateMapping[pattern] : new SynchronizedList<AbstractState>();
         if (!states.Contains(registryKeyState)) {
           states.Add(registryKeyState);
         }
-        if (!hasToBeAdded)
+        if (!patternKnown)
           _patternStateMapping.Add(pattern, states);
       }
       // Groups without a state list are left out, so Groups and the lookups below never see them.
@@ -111,11 +111,11 @@ namespace ChuckCore.Model.Results {
       // Null or empty name means every group; the result is the concatenation of all groups' file
       // states.
       if (string.IsNullOrEmpty(groupName)) {
-        var hallo = new List<FileState>();
+        var fileStates = new List<FileState>();
         foreach (var cGroup in Groups) {
-          hallo.AddRange(cGroup.States.GetListOfType<FileState>());
+          fileStates.AddRange(cGroup.States.GetListOfType<FileState>());
         }
-        return hallo;
+        return fileStates;
       }
       // Name match is case-sensitive; with duplicate names only the first group in Groups is used.
       var group = Groups.FirstOrDefault(cGroup => cGroup.Name.Equals(groupName));
@@ -127,11 +127,11 @@ namespace ChuckCore.Model.Results {
 
     public List<FileContentState> GetFileContentStates(string groupName = null) {
       if (string.IsNullOrEmpty(groupName)) {
-        var hallo = new List<FileContentState>();
+        var fileContentStates = new List<FileContentState>();
         foreach (var cGroup in Groups) {
-          hallo.AddRange(cGroup.States.GetListOfType<FileContentState>());
+          fileContentStates.AddRange(cGroup.States.GetListOfType<FileContentState>());
         }
-        return hallo;
+        return fileContentStates;
       }
       var group = Groups.FirstOrDefault(cGroup => cGroup.Name.Equals(groupName));
       if (group != null) {
