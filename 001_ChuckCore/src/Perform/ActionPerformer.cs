@@ -738,10 +738,10 @@ namespace ChuckCore.Perform
                     // Completed units are the total minus the keys still waiting. For example,
                     // with a total of 4 and 1 key left, the value is 3, giving 75 percent.
                     int statesToBeDeleted = statesToBeDeletedCount - pathToStatesMapping.Keys.Count;
-                    var state1 = state as ICountableEntriesState;
-                    if (state1 != null)
+                    var countableState = state as ICountableEntriesState;
+                    if (countableState != null)
                     {
-                        _tracesDeletedOffset += state1.NumberOfCountableEntries;
+                        _tracesDeletedOffset += countableState.NumberOfCountableEntries;
                     }
                     int percentage;
                     // A total of zero would divide by zero, so an empty run reports 100 percent.
@@ -978,10 +978,10 @@ namespace ChuckCore.Perform
                             {
                                 targetGroup = groupAfterFailure;
                             }
-                            var fileState = state as DiskDataState;
+                            var diskDataState = state as DiskDataState;
                             // A state whose deletion was prevented is not sent to a group that
                             // deletes. It goes to the failure group instead.
-                            if (fileState != null && fileState.DeletePrevented &&
+                            if (diskDataState != null && diskDataState.DeletePrevented &&
                                 targetGroup.GroupAction == Model.Enums.Action.DELETE)
                             {
                                 targetGroup = groupAfterFailure;
@@ -1190,8 +1190,8 @@ namespace ChuckCore.Perform
                             var removedFileStates = states.Where(
                                 element => fileContentPatterns.Any(fcp => fcp.ParentFilePatternId == element.FilePattern.Id));
                             filesToRemove.AddRange(removedFileStates);
-                            var itemsToDelete = fileContentStates.Select(i => i.FileState);
-                            foreach (var fileState in itemsToDelete)
+                            var filesWithContentStates = fileContentStates.Select(i => i.FileState);
+                            foreach (var fileState in filesWithContentStates)
                             {
                                 filesToRemove.Remove(fileState);
                             }

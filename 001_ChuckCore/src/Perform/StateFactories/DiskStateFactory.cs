@@ -78,11 +78,11 @@ namespace ChuckCore.Perform.StateFactories {
         /// exception, including access denied or a drive not ready, gives FALSE, so this never
         /// returns UNDEFINED.
         /// </summary>
-        private ThreeStateBoolean CheckDriveIsWritable(char c) {
+        private ThreeStateBoolean CheckDriveIsWritable(char driveLetter) {
             // Seeded by the current second, so calls within the same second give the same file
             // name.
             Random r = new Random(DateTime.Now.Second);
-            string testFilePath = c + ":\\" + r.Next() + ".tst";
+            string testFilePath = driveLetter + ":\\" + r.Next() + ".tst";
 
             try {
                 // Removes a leftover file with the same name so File.Create starts empty.

@@ -156,10 +156,10 @@ namespace ChuckCore.Perform.StateFactories {
             if (!fileInfo.Exists) return false;
             // The age comes from LastAccessTime, and its milliseconds are compared with the tick
             // limit; e.g. a limit of 60000 skips files last accessed over a minute ago.
-            var fileAgeInSeconds = DateTime.Now - fileInfo.LastAccessTime;
+            var fileAge = DateTime.Now - fileInfo.LastAccessTime;
 
-            var maxAgeTimeSpan = fileAgeInSeconds.TotalMilliseconds;
-            if (maxAgeTimeSpan > maxAgeInTicks)
+            var fileAgeInMilliseconds = fileAge.TotalMilliseconds;
+            if (fileAgeInMilliseconds > maxAgeInTicks)
                 return true;
             return false;
         }

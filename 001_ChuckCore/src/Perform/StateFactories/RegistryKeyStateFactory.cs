@@ -41,17 +41,17 @@ namespace ChuckCore.Perform.StateFactories
 
 			//if the path begins with software and the path is in the 32bit view in a 64 bit system then we have to check for the wow6432node in software 
 			//so we will add a second path which replaces software path with software\wow6432node
-			string programmerRegKeyPath = Pattern.RegistryKeyRegex.KeyRegex.ToLowerInvariant();
-			if (programmerRegKeyPath.StartsWith("software") || programmerRegKeyPath.StartsWith("\\software"))
+			string lowerCaseKeyPath = Pattern.RegistryKeyRegex.KeyRegex.ToLowerInvariant();
+			if (lowerCaseKeyPath.StartsWith("software") || lowerCaseKeyPath.StartsWith("\\software"))
 			{
 				//do not use it for wow6432node entries
-				if (!programmerRegKeyPath.Contains("wow6432node"))
+				if (!lowerCaseKeyPath.Contains("wow6432node"))
 				{
 					// Example: "software\app" becomes "software\wow6432node\app", and
 					// "\software\app" becomes "software\wow6432node\app" without the leading
 					// backslash.
-					programmerRegKeyPath = programmerRegKeyPath.StartsWith("\\") ? programmerRegKeyPath.Replace(@"\software\", @"software\wow6432node\") : programmerRegKeyPath.Replace(@"software\", @"software\wow6432node\");
-					pathsToCheck.Add(programmerRegKeyPath);
+					lowerCaseKeyPath = lowerCaseKeyPath.StartsWith("\\") ? lowerCaseKeyPath.Replace(@"\software\", @"software\wow6432node\") : lowerCaseKeyPath.Replace(@"software\", @"software\wow6432node\");
+					pathsToCheck.Add(lowerCaseKeyPath);
 				}
 			}
 

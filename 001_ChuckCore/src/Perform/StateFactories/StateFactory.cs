@@ -49,7 +49,7 @@ namespace ChuckCore.Perform.StateFactories
 		/// With invokeAsync, handlers run on pool threads, so they may run out of order and
 		/// alongside the scan.
 		/// </summary>
-		private void InvokeStateCreated(S newPattern, bool invokeAsync = false)
+		private void InvokeStateCreated(S newState, bool invokeAsync = false)
 		{
 		 DStateCreated handler = StateCreated;
 			if (handler == null)
@@ -59,11 +59,11 @@ namespace ChuckCore.Perform.StateFactories
 			{
 			    WaitCallback callBackItem = null;
 				// callBackItem is always null here, so a fresh callback is created on every call.
-				ThreadPool.QueueUserWorkItem(callBackItem ?? (callBackItem=c=>handler(newPattern)));
+				ThreadPool.QueueUserWorkItem(callBackItem ?? (callBackItem=c=>handler(newState)));
 				return;
 			}
 
-			handler (newPattern);
+			handler (newState);
 		}
 
 		private readonly T _pattern;
