@@ -31,20 +31,20 @@ namespace ChuckCore.Helpers
                 return;
             }
 
-            var files2 = ((string[])pendingFileRenameOperations);
+            var pendingEntries = (string[])pendingFileRenameOperations;
 
-            var pendingFileRenameOperationsList = files2.ToList();
+            var pendingFileRenameOperationsList = pendingEntries.ToList();
 
             // Entries use the NT path prefix; paths already queued with the exact same spelling
             // are skipped. Example: C:\a.tmp becomes \??\C:\a.tmp.
-            List<string> pendingList = files.Select(file => @"\??\" + file).ToList().Where(item => !files2.Contains(item)).ToList();
+            List<string> pendingList = files.Select(file => @"\??\" + file).ToList().Where(item => !pendingEntries.Contains(item)).ToList();
             if (pendingList.Count == 0)
             {
                 return;
             }
 
             // Add to the end of the list.
-            if (files2.Length > 0 && files2[files2.Length - 1].Length > 0)
+            if (pendingEntries.Length > 0 && pendingEntries[pendingEntries.Length - 1].Length > 0)
             {
                 pendingFileRenameOperationsList.Add("");
             }

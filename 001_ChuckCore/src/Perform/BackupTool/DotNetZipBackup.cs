@@ -137,22 +137,22 @@ namespace ChuckCore.Perform.BackupTool
 
                     lock (_filesToBackup)
                     {
-                        using (var zip1 = new ZipFile())
+                        using (var zip = new ZipFile())
                         {
                             try
                             {
-                                zip1.TempFileFolder = GetTempFileFolder();
-                                zip1.UseZip64WhenSaving = Zip64Option.Always;
-                                zip1.UseUnicodeAsNecessary = true;
+                                zip.TempFileFolder = GetTempFileFolder();
+                                zip.UseZip64WhenSaving = Zip64Option.Always;
+                                zip.UseUnicodeAsNecessary = true;
                                 _areZipCompleted = new AutoResetEvent(false);
-                                zip1.SaveProgress += ZipSaveProgressHandler;
-                                zip1.BufferSize = 327680;
-                                zip1.ZipErrorAction = ZipErrorAction.InvokeErrorEvent;
-                                zip1.ZipError += ZipErrorHandler;
+                                zip.SaveProgress += ZipSaveProgressHandler;
+                                zip.BufferSize = 327680;
+                                zip.ZipErrorAction = ZipErrorAction.InvokeErrorEvent;
+                                zip.ZipError += ZipErrorHandler;
                                 // Without a user password a fixed built-in password is used.
                                 // AddFile must use the same rule, or reading or updating existing
                                 // backups fails.
-                                zip1.Password = string.IsNullOrEmpty(UserDefinedPassword) ? "BACKUP_ARCHIVE_PASSWD" : UserDefinedPassword;
+                                zip.Password = string.IsNullOrEmpty(UserDefinedPassword) ? "BACKUP_ARCHIVE_PASSWD" : UserDefinedPassword;
                                 var filePathToNotCompressedFileSize = new Dictionary<string, double>();
                                 ISet<string> filesAlreadyInZip = new HashSet<string>();
                                 foreach (string sfile in _filesToBackup)
@@ -193,7 +193,7 @@ namespace ChuckCore.Perform.BackupTool
                                             // into the archive once.
                                             if (!filesAlreadyInZip.Contains(lowerCaseFilePath))
                                             {
-                                                zip1.AddFile(file.FullName, directoryName);
+                                                zip.AddFile(file.FullName, directoryName);
                                                 filesAlreadyInZip.Add(lowerCaseFilePath);
                                             }
                                             else
@@ -229,7 +229,7 @@ namespace ChuckCore.Perform.BackupTool
                                 // Save raises SaveProgress events. On Saving_Completed the handler
                                 // sets _areZipCompleted, and the WaitOne below blocks until that
                                 // signal arrives.
-                                zip1.Save(_backupDestinatioUri.LocalPath);
+                                zip.Save(_backupDestinatioUri.LocalPath);
                                 // This blocks until Saving_Completed has set the event. The event
                                 // is created unsignalled just before the handlers are attached, so
                                 // an earlier run cannot release this wait. A save cancelled after
@@ -248,15 +248,15 @@ namespace ChuckCore.Perform.BackupTool
                             }
                             finally
                             {
-                                zip1.SaveProgress -= ZipSaveProgressHandler;
-                                zip1.ZipError -= ZipErrorHandler;
+                                zip.SaveProgress -= ZipSaveProgressHandler;
+                                zip.ZipError -= ZipErrorHandler;
 
                                 //finalize
                                 var filenameEventArgs = new SevenZip.FileNameEventArgs("complete", 100);
                                 // A count of at least 1 keeps the final progress call off the zero
                                 // branch and reports it as done == total, which is 100 percent.
                                 double count = _bytesToBeSaveCount> 0? _bytesToBeSaveCount : 1;
-                                CalculateProgressAndInvokeEvents(count, count, zip1.Entries.Count);
+                                CalculateProgressAndInvokeEvents(count, count, zip.Entries.Count);
                                 InvokeFileCompressionStarted(filenameEventArgs);
                                 if (!File.Exists(_backupDestinatioUri.LocalPath) && (ActionPerformer.Log != null))
                                 {
@@ -454,15 +454,15 @@ namespace ChuckCore.Perform.BackupTool
                                 // so it can pick an entry from a different folder that has the
                                 // same name. A null entry in the list is selected without
                                 // comparison.
-                                foreach (ZipEntry entry1 in zip.Entries)
+                                foreach (ZipEntry candidate in zip.Entries)
                                 {
-                                    if (entry1 != null)
+                                    if (candidate != null)
                                     {
                                         var fi = new FileInfo(file.LocalPath);
-                                        if (!entry1.FileName.Equals(fi.Name, StringComparison.CurrentCultureIgnoreCase))
+                                        if (!candidate.FileName.Equals(fi.Name, StringComparison.CurrentCultureIgnoreCase))
                                             continue;
                                     }
-                                    entry = entry1;
+                                    entry = candidate;
                                     break;
                                 }
                             }

@@ -20,10 +20,10 @@ namespace ChuckCore.Perform.Shredder
         private readonly CGroup _filesGroup;
         private readonly CGroup _successGroup;
         private readonly CGroup _failedGroup;
-        private int _filesCouner;
+        private int _filesCounter;
         private readonly int _statesToBeDeletedCount;
         private readonly object _syncLock = new object();
-        private readonly object _syncLock2 = new object();
+        private readonly object _filesCounterLock = new object();
         private System.Threading.AutoResetEvent _are;
         private readonly IDictionary<string, IList<IDeletableState>> _pathsToStatesMapping;
         private string _singleFileToDelete;
@@ -153,11 +153,11 @@ namespace ChuckCore.Perform.Shredder
                 System.Threading.ThreadPool.QueueUserWorkItem(c =>
                                             {
                                                 int filesCounter;
-                                                lock (_syncLock2)
+                                                lock (_filesCounterLock)
                                                 {
                                                     // The counter is read inside the lock, so each
                                                     // failure reports its own number.
-                                                    filesCounter = ++_filesCouner;
+                                                    filesCounter = ++_filesCounter;
                                                 }
                                                 foreach (IDeletableState s in pair1.Value)
                                                 {
@@ -198,7 +198,7 @@ namespace ChuckCore.Perform.Shredder
         {
             try
             {
-                bool b = true;
+                bool continueShredding = true;
                 Console.WriteLine("Deleting: " + sfilepath);
                 // Paths reported that were not in the checklist do not count toward completion.
                 if (_filesDeletedChecklist.Contains(sfilepath))
@@ -209,7 +209,7 @@ namespace ChuckCore.Perform.Shredder
                         _are.Set();
                         // The last expected file returns false, though its states are still
                         // reported as deleted below.
-                        b = false;
+                        continueShredding = false;
                     }
                 }
                 // Null only for the single-file shredder, which reports no states.
@@ -219,19 +219,19 @@ namespace ChuckCore.Perform.Shredder
                 // Returns true for unknown paths so the Shredder carries on.
                 if (!_pathsToStatesMapping.ContainsKey(sfilepath))
                     return true;
-                foreach (IDeletableState variable in _pathsToStatesMapping[sfilepath])
+                foreach (IDeletableState state in _pathsToStatesMapping[sfilepath])
                 {
 
                     int filesCounter;
-                    lock (_syncLock2)
+                    lock (_filesCounterLock)
                     {
-                        filesCounter = ++_filesCouner;
+                        filesCounter = ++_filesCounter;
                     }
-                    var e = new FileStateEventArgs(_pathsToStatesMapping, variable, filesCounter, _filesGroup, _successGroup, 
+                    var e = new FileStateEventArgs(_pathsToStatesMapping, state, filesCounter, _filesGroup, _successGroup, 
                         _failedGroup, _statesToBeDeletedCount, true);
                     InvokeDeletingData(e);
                 }
-                return b;
+                return continueShredding;
             }
             catch(Exception ex)
             {
