@@ -279,9 +279,7 @@ namespace ChuckCore.Helpers
 
             // The pattern is greedy, so everything from the first "[[[" to the last "]]]" is
             // replaced with this single value.
-            string ret = Regex.Replace(input, @"\[\[\[.*\]\]\]", value);
-
-            return ret;
+            return Regex.Replace(input, @"\[\[\[.*\]\]\]", value);
         }
 
         private static string GetValueOfContentInBraces(string registryKeyOrIniFileContent)
@@ -379,8 +377,7 @@ namespace ChuckCore.Helpers
 
             if (match != null && match.Groups.Count > 0)
             {
-                string s = match.Groups[1].ToString();
-                return s;
+                return match.Groups[1].ToString();
             }
             return null;
         }

@@ -389,7 +389,6 @@ namespace ChuckCore.Perform
         public void Execute(object synclock, IDictionary<long, bool> ignoredPatternIds = null)
         {
             InvokeActionStarted(ActionStep.COMPLETE_PROCESS);
-            ;
             try
             {
                 var patternsScanResult = ScanSystemForPatterns(ignoredPatternIds);
@@ -1146,8 +1145,7 @@ namespace ChuckCore.Perform
                         // here are then dropped, not kept.
                         if (directoryStates != null)
                         {
-                            List<DirectoryState> states = directoryStates;
-                            var statesNotInList = directories.Where(element => !states.Contains(element)).ToList();
+                            var statesNotInList = directories.Where(element => !directoryStates.Contains(element)).ToList();
                             directoryStates.AddRange(statesNotInList);
                         }
                     }
@@ -1186,8 +1184,7 @@ namespace ChuckCore.Perform
                         var filesToRemove = new List<FileState>();
                         if (fileStates != null)
                         {
-                            List<FileState> states = fileStates;
-                            var removedFileStates = states.Where(
+                            var removedFileStates = fileStates.Where(
                                 element => fileContentPatterns.Any(fcp => fcp.ParentFilePatternId == element.FilePattern.Id));
                             filesToRemove.AddRange(removedFileStates);
                             var filesWithContentStates = fileContentStates.Select(i => i.FileState);

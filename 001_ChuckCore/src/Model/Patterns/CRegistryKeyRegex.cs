@@ -38,8 +38,7 @@ namespace ChuckCore.Model.Patterns {
         // Returns the key's ToString text, which names the key path, not any value stored in it;
         // null when the key does not exist.
         using var key = GetKey();
-        var val = key == null ? null : key.ToString();
-        return val;
+        return key == null ? null : key.ToString();
     }
 
     /// <summary>
@@ -52,7 +51,7 @@ namespace ChuckCore.Model.Patterns {
     {
         // KeyRegex is passed as a literal subkey path to OpenSubKey; it is not matched as a
         // regular expression here.
-        var baseKey = RegistryHives.GetBaseKey((RegistryHiveTypes) Hive);
+        var baseKey = RegistryHives.GetBaseKey(Hive);
         var key = baseKey.OpenSubKey(KeyRegex,writable);
         if (key == null)
         {

@@ -218,10 +218,9 @@ namespace ChuckCore.Model.Patterns
         /// </summary>
         public CGroup GetGroupByName(string name)
         {
-            var returnValue = (from c in _groupPatternMap.Keys
-                                 where c.Name.Equals(name)
-                                 select c).FirstOrDefault();
-            return returnValue;
+            return (from c in _groupPatternMap.Keys
+                    where c.Name.Equals(name)
+                    select c).FirstOrDefault();
         }
     }
 }

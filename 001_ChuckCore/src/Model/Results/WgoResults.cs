@@ -100,11 +100,11 @@ namespace ChuckCore.Model.Results {
 
     public IEnumerable<AbstractState> GetStatesForGroup(CGroup cGroup) {
       // An unknown group yields an empty result instead of an exception.
-      IEnumerable<AbstractState> temp = _groupStateMapping.ContainsKey(cGroup) ? (IEnumerable<AbstractState>) _groupStateMapping[cGroup] : new List<AbstractState>();
+      IEnumerable<AbstractState> states = _groupStateMapping.ContainsKey(cGroup) ? _groupStateMapping[cGroup] : new List<AbstractState>();
       // A new list is returned, so callers cannot change the stored state list through it.
-      var myList = new List<AbstractState>();
-      myList.AddRange(temp);
-      return myList;
+      var copy = new List<AbstractState>();
+      copy.AddRange(states);
+      return copy;
     }
 
     public List<FileState> GetFileStates(string groupName = null) {

@@ -149,7 +149,6 @@ namespace ChuckCore.Perform.Shredder
                 
             foreach (var pair in notDeleted)
             {
-                var pair1 = pair;
                 System.Threading.ThreadPool.QueueUserWorkItem(c =>
                                             {
                                                 int filesCounter;
@@ -159,7 +158,7 @@ namespace ChuckCore.Perform.Shredder
                                                     // failure reports its own number.
                                                     filesCounter = ++_filesCounter;
                                                 }
-                                                foreach (IDeletableState s in pair1.Value)
+                                                foreach (IDeletableState s in pair.Value)
                                                 {
                                                     var e = new FileStateEventArgs(_pathsToStatesMapping, s, filesCounter,
                                                                                    _filesGroup, _successGroup, _failedGroup,

@@ -98,8 +98,7 @@ namespace ChuckCore.Perform.StateFactories {
             if (matchedFilesInFolder == null || matchedFilesInFolder.Count() == 0) {
                 return;
             }
-            var letter = driveLetter;
-            var curDiskState = _diskStates.Find(element => element.DriveLetter == letter);
+            var curDiskState = _diskStates.Find(element => element.DriveLetter == driveLetter);
 
             foreach (var fileSystemEntry in matchedFilesInFolder) {
                 // Entries with this suffix are browser history URLs, not files, and become

@@ -57,9 +57,7 @@ namespace ChuckCore.Perform.StateFactories
 
 			if (invokeAsync)
 			{
-			    WaitCallback callBackItem = null;
-				// callBackItem is always null here, so a fresh callback is created on every call.
-				ThreadPool.QueueUserWorkItem(callBackItem ?? (callBackItem=c=>handler(newState)));
+				ThreadPool.QueueUserWorkItem(c => handler(newState));
 				return;
 			}
 
