@@ -221,10 +221,10 @@ namespace ChuckCore.Perform.BackupTool
                                 // byte-based progress, so two files of 300 and 700 bytes give
                                 // 1000.
                                 _bytesToBeSaveCount = filePathToNotCompressedFileSize.Sum(e => e.Value);
-                                var fileinfo2 = new FileInfo(_backupDestinatioUri.LocalPath);
-                                if (fileinfo2.Directory != null && !fileinfo2.Directory.Exists)
+                                var destinationFileInfo = new FileInfo(_backupDestinatioUri.LocalPath);
+                                if (destinationFileInfo.Directory != null && !destinationFileInfo.Directory.Exists)
                                 {
-                                    fileinfo2.Directory.Create();
+                                    destinationFileInfo.Directory.Create();
                                 }
                                 // Save raises SaveProgress events. On Saving_Completed the handler
                                 // sets _areZipCompleted, and the WaitOne below blocks until that

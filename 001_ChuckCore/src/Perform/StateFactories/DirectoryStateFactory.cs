@@ -80,13 +80,13 @@ namespace ChuckCore.Perform.StateFactories
 			}
 
 			//generate states for them
-			foreach (var s in finalList)
+			foreach (var directoryPath in finalList)
 			{
 				// Expects paths like "C:\dir": the letter is lowercased to match DiskState letters
 				// and the first two characters are dropped, so "C:\Temp" gives 'c' and "\Temp".
-				var driveLetter = s[0];
+				var driveLetter = directoryPath[0];
 				driveLetter = char.ToLowerInvariant(driveLetter);
-				var path = s.Substring(2);
+				var path = directoryPath.Substring(2);
 
 				CreateNewState(driveLetter, path);
 			}
