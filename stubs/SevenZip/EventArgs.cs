@@ -1,5 +1,5 @@
 // Stands in for the SevenZipSharp library (assembly SevenZip): only its two event-argument
-// classes, which 001_ChuckCore's backup raises as progress payloads (IBackup.cs:14-15).
+// classes, which ChuckCore's backup raises as progress payloads (IBackup.cs:14-15).
 using System;
 
 namespace SevenZip

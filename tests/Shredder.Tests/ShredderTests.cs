@@ -44,7 +44,7 @@ public class ShredderTests : IDisposable
         Assert.Equal(100, progress.Last());
     }
 
-    // As 001's FileShredder does: ClearList, Files, SetMethod, StartShredder with its own callbacks,
+    // As ChuckCore's FileShredder does: ClearList, Files, SetMethod, StartShredder with its own callbacks,
     // waiting for the negative progress. A missing file is not reported; the end comes once.
     [Fact]
     public void MissingFileIsNotReportedAndRunEndsOnce()
