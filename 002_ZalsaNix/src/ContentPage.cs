@@ -108,9 +108,9 @@ namespace ZalsaNix
                 // Each wrapped row advances by the line's full text height plus LineSpace.
                 string[] measuredString = Helper.GetMeasureString(line.Text, Width - xoffset - Margin.Right, linefont, handle);
 
-                foreach (string drawnn in measuredString)
+                foreach (string row in measuredString)
                 {
-                    handle.DrawString(drawnn, linefont, line.Color, xoffset, yoffset + textsize.Height);
+                    handle.DrawString(row, linefont, line.Color, xoffset, yoffset + textsize.Height);
                     yoffset += textsize.Height + LineSpace;
                 }
 

@@ -19,8 +19,7 @@ namespace ZalsaNix
         /// </summary>
         public static void AddToFile(List<TreeLine> content, CreateNewPageEvent newPage)
         {
-            ContentPage current;
-            current = newPage();
+            ContentPage current = newPage();
             addSubTrees(content, ref current, newPage, 0);
         }
 

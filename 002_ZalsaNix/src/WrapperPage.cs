@@ -26,26 +26,26 @@ namespace ZalsaNix
             base.OnDraw(handle);
 
 
-            double yImage = 0;
+            double blockHeight = 0;
             BitmapImage bitmap = null;
             if (Image != null)
             {
                 bitmap = new BitmapImage(Image);
                 // The image height counts towards the block height used for vertical centring.
-                yImage = bitmap.Height;
+                blockHeight = bitmap.Height;
                 
             }
             XFont font = new XFont(FontName, FontSize, FontStyle); 
             XSize textsize = handle.MeasureString(Text,font);
 
-            yImage += textsize.Height;
+            blockHeight += textsize.Height;
             if (bitmap != null)
             {
-                handle.DrawImage(Helper.FromBitmapSource(bitmap), Width / 2 - bitmap.Width / 2, Height / 2 - yImage / 2);
+                handle.DrawImage(Helper.FromBitmapSource(bitmap), Width / 2 - bitmap.Width / 2, Height / 2 - blockHeight / 2);
             }
             // Text sits at the bottom of the centred block, below the image: DrawString takes a
             // baseline, which is half the combined height below the centre.
-            handle.DrawString(Text, font, FontColor,Width/2-textsize.Width/2,Height/2+yImage/2);
+            handle.DrawString(Text, font, FontColor,Width/2-textsize.Width/2,Height/2+blockHeight/2);
 
         }
 
