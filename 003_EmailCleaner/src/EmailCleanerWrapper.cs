@@ -18,8 +18,8 @@ namespace EmailCleaner
         /// The start value lies far in the past, so a delayed close check sees a large gap until
         /// the first real call sets this field.
         /// </summary>
-        private DateTime _lastOutlookClenerCall = new DateTime(1971, 1, 1);
-        private DateTime _lastWinmailClenerCall = new DateTime(1971, 1, 1);
+        private DateTime _lastOutlookCleanerCall = new DateTime(1971, 1, 1);
+        private DateTime _lastWinmailCleanerCall = new DateTime(1971, 1, 1);
         /// <summary>
         /// Set by any Outlook count, size or clean call. Dispose reads it to decide whether to shut
         /// Outlook down.
@@ -51,7 +51,7 @@ namespace EmailCleaner
         public static void isCleanerSupported(EmailClients emailClient)
         {
             if (emailClient == EmailClients.LIVEMAIL || emailClient == EmailClients.OUTLOOK_EXPRESS ||
-                emailClient == EmailClients.OUTLOOK_EXPRESS)
+                emailClient == EmailClients.WINDOWS_MAIL)
             {
                 throw new NotSupportedException(
                     String.Format( "That EmailCliener({0}) is not supported.(EmailCleanerWrapper.isCleanerSupported())",
@@ -73,7 +73,7 @@ namespace EmailCleaner
                 {
                     lock (this)
                     {
-                        _lastOutlookClenerCall = DateTime.Now;
+                        _lastOutlookCleanerCall = DateTime.Now;
                         _outlookScannedOrCleaned = true;
                     }
                 }
@@ -81,7 +81,7 @@ namespace EmailCleaner
                 {
                     lock (this)
                     {
-                        _lastWinmailClenerCall = DateTime.Now;
+                        _lastWinmailCleanerCall = DateTime.Now;
                     }
 
                     ScheduleCloseWinmail();
@@ -134,7 +134,7 @@ namespace EmailCleaner
             {
                 lock (this)
                 {
-                    _lastOutlookClenerCall = DateTime.Now;
+                    _lastOutlookCleanerCall = DateTime.Now;
                     _outlookScannedOrCleaned = true;
                 }
             }
@@ -142,7 +142,7 @@ namespace EmailCleaner
             {
                 lock (this)
                 {
-                    _lastWinmailClenerCall = DateTime.Now;
+                    _lastWinmailCleanerCall = DateTime.Now;
                 }
 
                 ScheduleCloseWinmail();
@@ -206,7 +206,7 @@ namespace EmailCleaner
                                                          // The threshold is 9 rather than 10 seconds, so a
                                                          // call made at the same moment the item was queued
                                                          // still counts as idle after the 10 second sleep.
-                                                         if ((DateTime.Now - _lastOutlookClenerCall).TotalSeconds > 9)
+                                                         if ((DateTime.Now - _lastOutlookCleanerCall).TotalSeconds > 9)
                                                              TryCloseOutlook();
                                                      }
                                                  }
@@ -225,7 +225,7 @@ namespace EmailCleaner
                                                      Thread.Sleep(10000);
                                                      lock (this)
                                                      {
-                                                         if ((DateTime.Now - _lastWinmailClenerCall).TotalSeconds > 9)
+                                                         if ((DateTime.Now - _lastWinmailCleanerCall).TotalSeconds > 9)
                                                              TryCloseWinmail();
                                                      }
                                                  }
@@ -269,24 +269,24 @@ namespace EmailCleaner
             {
                 isCleanerSupported(emailClient);
                 IEmlCleaner cleaner = GetCleaner((int) emailClient);
-                bool sendbox = postBoxType == PostBoxTypes.SENT_BOX;
+                bool sentbox = postBoxType == PostBoxTypes.SENT_BOX;
                 bool spambox = postBoxType == PostBoxTypes.JUNK_BOX;
                 bool trashbox = postBoxType == PostBoxTypes.TRASH_BOX;
                 switch(emailClient) {
                     case EmailClients.OUTLOOK:
                         lock( this ) {
-                            _lastOutlookClenerCall = DateTime.Now;
+                            _lastOutlookCleanerCall = DateTime.Now;
                             _outlookScannedOrCleaned = true;
                         }
                         break;
                     case EmailClients.OUTLOOK_EXPRESS:
                         lock( this ) {
-                            _lastWinmailClenerCall = DateTime.Now;
+                            _lastWinmailCleanerCall = DateTime.Now;
                         }
                         break;
                 }
 
-                cleaner.CleanMails(sendbox, trashbox, spambox);
+                cleaner.CleanMails(sentbox, trashbox, spambox);
                 // If the trash of this client was emptied within the last 10 seconds, cleaning the
                 // sent or junk folder empties the trash once more. That keeps a sent/junk clean
                 // that follows a trash clean from leaving the trash full again.
@@ -325,10 +325,10 @@ namespace EmailCleaner
                 switch (emailClient)
                 {
                     case EmailClients.OUTLOOK:
-                        { lock( this ) { _lastOutlookClenerCall = DateTime.Now; } }
+                        { lock( this ) { _lastOutlookCleanerCall = DateTime.Now; } }
                         break;
                     case EmailClients.OUTLOOK_EXPRESS:
-                        { lock( this ) { _lastWinmailClenerCall = DateTime.Now; } }
+                        { lock( this ) { _lastWinmailCleanerCall = DateTime.Now; } }
                         ScheduleCloseWinmail();
                         break;
                 }
@@ -420,9 +420,8 @@ namespace EmailCleaner
             if (logger != null)
                 logger.LogInfo("Checking for Email Client installation : " + emailClient);
 
-            // This holds the roaming ApplicationData folder, which is where the Thunderbird
-            // profile list is looked for.
-            string myDocuments = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            // The Thunderbird profile list is looked for in the roaming ApplicationData folder.
+            string applicationData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             switch (emailClient)
             {
                 case EmailClients.LIVEMAIL:
@@ -442,7 +441,7 @@ namespace EmailCleaner
                     return EmlCleaner.CheckOutlookExpressWrapperWorks(logger);
                 case EmailClients.THUNDERBIRD:
                     {
-                        string path = Path.Combine(myDocuments, @"Thunderbird\Profiles.ini");
+                        string path = Path.Combine(applicationData, @"Thunderbird\Profiles.ini");
                         if (logger != null) logger.LogInfo(emailClient + " installed : " + File.Exists(path));
                         return File.Exists(path);
                     }

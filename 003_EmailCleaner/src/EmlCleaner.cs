@@ -43,22 +43,22 @@ namespace EmailCleaner
         {
             _clientCode = emailClientCode;
             //Initialize Thunderbird Folder Files
-            var variab = new List<String> { "Sent", "Gesendet" };
-            _thunderBirdFiles.Add("Sent", variab);
-            variab = new List<String> { "Trash", "Müll" };
-            _thunderBirdFiles.Add("Trash", variab);
-            variab = new List<String> { "Spam", "Junk"};
-            _thunderBirdFiles.Add("Spam", variab);
-            variab = new List<String> { "Mail", "ImapMail", "Pop3Mail" };
-            _thunderBirdFolders.Add("Mail", variab);
+            var names = new List<String> { "Sent", "Gesendet" };
+            _thunderBirdFiles.Add("Sent", names);
+            names = new List<String> { "Trash", "Müll" };
+            _thunderBirdFiles.Add("Trash", names);
+            names = new List<String> { "Spam", "Junk"};
+            _thunderBirdFiles.Add("Spam", names);
+            names = new List<String> { "Mail", "ImapMail", "Pop3Mail" };
+            _thunderBirdFolders.Add("Mail", names);
 
             //Initialize Windows Live Folder Files
-            variab = new List<String> { "Sent Items"};
-            _windowsLiveFiles.Add("Sent", variab);
-            variab = new List<String> { "Deleted Items" };
-            _windowsLiveFiles.Add("Trash", variab);
-            variab = new List<String> { "Junk E-mail" };
-            _windowsLiveFiles.Add("Spam", variab);
+            names = new List<String> { "Sent Items"};
+            _windowsLiveFiles.Add("Sent", names);
+            names = new List<String> { "Deleted Items" };
+            _windowsLiveFiles.Add("Trash", names);
+            names = new List<String> { "Junk E-mail" };
+            _windowsLiveFiles.Add("Spam", names);
         }
 
         private int sentMails_Number
@@ -109,7 +109,7 @@ namespace EmailCleaner
             _windowsLiveFolders.Clear();
         }
 
-        public void CleanMails(bool sentMails, bool deteledObjects, bool spamFolder)
+        public void CleanMails(bool sentMails, bool deletedObjects, bool spamFolder)
         {
             try
             {
@@ -117,11 +117,11 @@ namespace EmailCleaner
                 // exception from a client's cleaner, such as a missing wrapper exe, is swallowed,
                 // and the counters may be left partly reset.
                 if (_clientCode == (int)EmailClient.ThunderBird)
-                    DeleteThunderBirdMails(sentMails, deteledObjects, spamFolder);
+                    DeleteThunderBirdMails(sentMails, deletedObjects, spamFolder);
                 if (_clientCode == (int)EmailClient.OE_WinMail)
-                    DeleteOeWinMails(sentMails, deteledObjects, spamFolder);
+                    DeleteOeWinMails(sentMails, deletedObjects, spamFolder);
                 if (_clientCode == (int)EmailClient.Windows_Live_Mail)
-                    DeleteWLM(sentMails, deteledObjects, spamFolder);
+                    DeleteWLM(sentMails, deletedObjects, spamFolder);
             }
             catch (Exception)
             {
@@ -140,7 +140,7 @@ namespace EmailCleaner
                 SetCountsWLM();
         }
 
-        private void DeleteOeWinMails(bool sentMails, bool deteledObjects, bool spamFolder)
+        private void DeleteOeWinMails(bool sentMails, bool deletedObjects, bool spamFolder)
         {
             // The spam counters are not reset up front, unlike sent and deleted. They are cleared
             // only when spamFolder is requested.
@@ -178,7 +178,7 @@ namespace EmailCleaner
                     spamFolder_Number = 0;
                     spamFolder_spaceUsed = 0;
                 }
-                if (deteledObjects)
+                if (deletedObjects)
                 {
                     oProc.StartInfo.Arguments = "D";
                     lock (SyncRootOutlookExpressWrapper)
@@ -192,7 +192,7 @@ namespace EmailCleaner
             }
         }
 
-        private void DeleteThunderBirdMails(bool sentMails, bool deteledObjects, bool spamFolder)
+        private void DeleteThunderBirdMails(bool sentMails, bool deletedObjects, bool spamFolder)
         {
             List<String> thFileNames;
             // Counters are zeroed inside the profile loop. If no profile is found, they keep their
@@ -204,21 +204,21 @@ namespace EmailCleaner
                 {
                     // The file-name list holds alternative (localised) names. Every name that
                     // exists in each subfolder of the profile root is emptied.
-                    thFileNames = _thunderBirdFiles["Sent"] as List<String>;
+                    thFileNames = _thunderBirdFiles["Sent"];
                     DeleteThunderBirdFile(profile, thFileNames);
                     sentMails_Number = 0;
                     sentMails_spaceUsed = 0;
                 }
-                if (deteledObjects)
+                if (deletedObjects)
                 {
-                    thFileNames = _thunderBirdFiles["Trash"] as List<String>;
+                    thFileNames = _thunderBirdFiles["Trash"];
                     DeleteThunderBirdFile(profile, thFileNames);
                     deletedObjects_Number = 0;
                     deletedObjects_spaceUsed = 0;
                 }
                 if (spamFolder)
                 {
-                    thFileNames = _thunderBirdFiles["Spam"] as List<String>;
+                    thFileNames = _thunderBirdFiles["Spam"];
                     DeleteThunderBirdFile(profile, thFileNames);
                     spamFolder_Number = 0;
                     spamFolder_spaceUsed = 0;
@@ -251,7 +251,7 @@ namespace EmailCleaner
             return filename;
         }
 
-        private void DeleteWLM(bool sentMails, bool deteledObjects, bool spamFolder)
+        private void DeleteWLM(bool sentMails, bool deletedObjects, bool spamFolder)
         {
             string filePath = GetStoragePathWLM();
             if (sentMails)
@@ -263,7 +263,7 @@ namespace EmailCleaner
                 sentMails_spaceUsed = 0;
             }
 
-            if (deteledObjects)
+            if (deletedObjects)
             {
                 int count = 0;
                 long fileSize = 0;
@@ -446,7 +446,7 @@ namespace EmailCleaner
             if (File.Exists(thProfilesFile))
             {
                 var contents = File.ReadAllLines(thProfilesFile);
-                var thFolderNames = _thunderBirdFolders["Mail"] as List<String>;
+                var thFolderNames = _thunderBirdFolders["Mail"];
                 for (int count = 0; count < contents.Count(); count++)
                 {
                     if (contents[count].StartsWith(@"[Profile"))
@@ -455,7 +455,7 @@ namespace EmailCleaner
                         // IsRelative=... and the line three below Path=.... A section with a
                         // different key order or fewer lines reads the wrong value or indexes past
                         // the end of the array.
-                        var isRelative = Convert.ToBoolean(contents[count + 2].Split("=".ToCharArray())[1] == "1" ? 1 : 0);
+                        var isRelative = contents[count + 2].Split("=".ToCharArray())[1] == "1";
                         var path = contents[count + 3].Split("=".ToCharArray())[1].Replace('/', '\\');
                         if (isRelative)
                         {
@@ -486,7 +486,7 @@ namespace EmailCleaner
         private long GetThunderBirdFolderSize(string profilePath, string fileName)
         {
             long size = 0;
-            List<string> thFileNamesCollection = _thunderBirdFiles[fileName] as List<string>;
+            List<string> thFileNamesCollection = _thunderBirdFiles[fileName];
             foreach (string thunderBirdFn in thFileNamesCollection)
             {
                 DirectoryInfo profiles = new DirectoryInfo(profilePath);
@@ -513,7 +513,7 @@ namespace EmailCleaner
         private int GetEmailCount(string profilePath, string fileName)
         {
             var count = 0;
-            List<string> thFileNamesCollection = _thunderBirdFiles[fileName] as List<string>;
+            List<string> thFileNamesCollection = _thunderBirdFiles[fileName];
             foreach (string thunderBirdFn in thFileNamesCollection)
             {
                 DirectoryInfo profiles = new DirectoryInfo(profilePath);
@@ -554,7 +554,7 @@ namespace EmailCleaner
             folderSize = 0;
             if (profilePath == null)
                 return;
-            List<string> wlmFileNamesCollection = _windowsLiveFiles[fileName] as List<string>;
+            List<string> wlmFileNamesCollection = _windowsLiveFiles[fileName];
             DirectoryInfo profiles = new DirectoryInfo(profilePath);
             if (profiles.Exists)
             {
