@@ -31,7 +31,7 @@ namespace zNTFS
     	String GetDir(long dirId);
 
         /// <summary>
-        /// Searches by using properties (StartsWith, EndsWith, ExludeStartsWith, ExcludeEndsWith)
+        /// Searches by using properties (StartsWith, EndsWith, ExcludeStartsWith, ExcludeEndsWith)
         /// </summary>
         List<MFTFile> Search();
         List<MFTFile> Search(String[] startsWith, String[] endsWith, String[] excludeStartsWith, String[] excludeEndsWith);
