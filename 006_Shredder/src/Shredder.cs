@@ -27,7 +27,7 @@ namespace Shredder
         /// Signalled by the progress callback when it reports a negative value. StartShredder waits
         /// on it only when asked to.
         /// </summary>
-        private static AutoResetEvent _areShredder = new AutoResetEvent(false);
+        private static AutoResetEvent _shredderFinished = new AutoResetEvent(false);
 
         #endregion
 
@@ -154,7 +154,7 @@ namespace Shredder
         }
 
         public static bool StartShredder(DeleteFileCallback pIDeleteCallback, UpdateProgressCallback pProgressCallback,
-                                         bool waitAre = false)
+                                         bool waitForShredderToFinish = false)
         {
             bool start;
             lock (SyncLock)
@@ -162,7 +162,7 @@ namespace Shredder
                 ShredderProgress = 0;
                 // A fresh event is made before the native start, so a signal left from an earlier
                 // run cannot release this wait.
-                if (waitAre) _areShredder = new AutoResetEvent(false);
+                if (waitForShredderToFinish) _shredderFinished = new AutoResetEvent(false);
                 // The list is cleared before starting, so it only holds paths erased in this run.
                 FilesDeleted.Clear();
                 start = Environment.Is64BitProcess
@@ -171,7 +171,7 @@ namespace Shredder
             }
             // The wait runs after SyncLock is released, so StopShredder (Abort) can end the run. It
             // ends when the native side reports a negative progress, which a failed start never does.
-            if (waitAre && start) _areShredder.WaitOne();
+            if (waitForShredderToFinish && start) _shredderFinished.WaitOne();
             return start;
         }
 
@@ -203,7 +203,7 @@ namespace Shredder
             // A negative value leaves ShredderProgress at the last non-negative value.
             if (dwprogress < 0)
             {
-                _areShredder.Set();
+                _shredderFinished.Set();
                 return false;
             }
             return true;
