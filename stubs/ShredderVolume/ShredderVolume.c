@@ -1,9 +1,9 @@
 /*
  * Stands in for the native wiping library ShredderVolume.dll (x86) / ShredderVolume64.dll (x64)
- * that 006_Shredder imports (ShredderFilesApi.cs, ShredderFilesApix64.cs). A small working
+ * that Shredder imports (ShredderFilesApi.cs, ShredderFilesApix64.cs). A small working
  * replacement written from those callers: it keeps a list of queued paths and, on its own
  * thread, overwrites each file's content, deletes it and reports through the callbacks.
- * Built into libShredderVolume.so by 006_Shredder/Shredder.csproj; Mono finds it through the
+ * Built into libShredderVolume.so by Shredder/Shredder.csproj; Mono finds it through the
  * dllmap in Shredder.dll.config.
  */
 #include <fcntl.h>
