@@ -396,13 +396,13 @@ namespace OutlookCleaner
         /// <summary>
         /// Helper Method to get properties from an Outlook object
         /// </summary>
-        private static object GetPropertyValue(string propertyName, Type m_type, object m_item)
+        private static object GetPropertyValue(string propertyName, Type type, object item)
         {
             // Late-bound lookup lets Size be read from any item type in the folder (mail, meeting,
             // report and so on) without casting to each interface.
-            return m_type.InvokeMember(propertyName,
+            return type.InvokeMember(propertyName,
                 BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetField | BindingFlags.GetProperty,
-                null, m_item, null);
+                null, item, null);
         }
 
         /// <summary>

@@ -77,14 +77,14 @@ namespace OutlookCleaner
             dest.SetValue("", source.GetValue(""), source.GetValueKind(""));
         }
 
-        private static bool OlbReferenceExists(RegistryKey key, string value)
+        private static bool OlbReferenceExists(RegistryKey key, string valueName)
         {
             if (key == null)
             {
                 return false;
             }
 
-            var registryValue = key.GetValue(value);
+            var registryValue = key.GetValue(valueName);
 
             if (registryValue == null)
             {
