@@ -27,9 +27,8 @@ namespace WashAndGo
 
 
         /// <summary>
-        /// Copies from Dll\x86 or Dll\x64 into the startup folder. Within this method,
-        /// sqliteDllFileInfo64 is the source for whichever architecture is running and
-        /// sqliteDllFileInfo32 is the target. An empty or null name throws.
+        /// Copies from Dll\x86 or Dll\x64, whichever matches the running architecture, into the
+        /// startup folder. An empty or null name throws.
         /// </summary>
         public void ReplaceSqliteDllIfNeeded(string assemblyName, bool performBinaryCheckIfNeeded)
         {
@@ -53,23 +52,23 @@ namespace WashAndGo
             { return; }
 
 
-            FileInfo sqliteDllFileInfo64 = new FileInfo(copyFromSqliteDllPath);
-            var currentLength = sqliteDllFileInfo64.Length;
+            FileInfo sourceFileInfo = new FileInfo(copyFromSqliteDllPath);
+            var currentLength = sourceFileInfo.Length;
 
-            FileInfo sqliteDllFileInfo32 = new FileInfo(copyToSqliteDllPath);
+            FileInfo targetFileInfo = new FileInfo(copyToSqliteDllPath);
             // long.MinValue for a missing target can never equal a real length, so a missing
             // target is always copied.
-            var lengthToOverwrite = sqliteDllFileInfo32.Exists ? sqliteDllFileInfo32.Length : long.MinValue;
+            var lengthToOverwrite = targetFileInfo.Exists ? targetFileInfo.Length : long.MinValue;
 
             if (currentLength == lengthToOverwrite)
             {
                 //if they have the same size, the dll/arch already match
-                if(!performBinaryCheckIfNeeded || FilesAreBinaryEqual(sqliteDllFileInfo32, sqliteDllFileInfo64))
+                if(!performBinaryCheckIfNeeded || FilesAreBinaryEqual(targetFileInfo, sourceFileInfo))
                 { return; }
             }
 
             // Overwrites the target in place.
-            sqliteDllFileInfo64.CopyTo(sqliteDllFileInfo32.FullName, true);
+            sourceFileInfo.CopyTo(targetFileInfo.FullName, true);
         }
 
 

@@ -334,10 +334,10 @@ namespace WashAndGo
 					App.BackgroundCleaner.Start();
 				}
 
-				Assembly32Or64Checker checkResult = new Assembly32Or64Checker();
-				checkResult.ReplaceSqliteDllIfNeeded("System.Data.SQLite.DLL",false);
-				checkResult.ReplaceSqliteDllIfNeeded("Sqlite3.dll",false);
-				checkResult.ReplaceSqliteDllIfNeeded("Interop.DSOFile.dll",true); 
+				Assembly32Or64Checker checker = new Assembly32Or64Checker();
+				checker.ReplaceSqliteDllIfNeeded("System.Data.SQLite.DLL",false);
+				checker.ReplaceSqliteDllIfNeeded("Sqlite3.dll",false);
+				checker.ReplaceSqliteDllIfNeeded("Interop.DSOFile.dll",true); 
 				
 
 				var vers = App.GetVersion();
