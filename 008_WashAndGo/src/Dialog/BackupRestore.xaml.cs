@@ -144,7 +144,7 @@ namespace WashAndGo.Dialog
             }));
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void ChangeButton_Click(object sender, RoutedEventArgs e)
         {
             using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog())
             {
@@ -155,7 +155,7 @@ namespace WashAndGo.Dialog
             }
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void m_restoreButton_Click(object sender, RoutedEventArgs e)
         {
             // Cancelling the password prompt returns before any restore setting is changed.
             if (m_protocol.HasUserDefinedPassword)
@@ -177,7 +177,7 @@ namespace WashAndGo.Dialog
 
             m_progressBar.Value = 0;
             // A checked box means "restore to original path", which a null RestorePath selects.
-            if (m_useNewEndPoint.IsChecked == true)
+            if (m_restoreToOriginalPath.IsChecked == true)
             {
                 m_restore.RestorePath = null;
             }
@@ -188,7 +188,7 @@ namespace WashAndGo.Dialog
 
             // Only a restore over the original locations asks for confirmation. Declining leaves
             // RestorePath set but does not start.
-            if (m_useNewEndPoint.IsChecked == true
+            if (m_restoreToOriginalPath.IsChecked == true
                 && MessageBox.Show(Settings.Language.GetEntry("msg.restore.backup"), Settings.Language.GetEntry("msgtitle.restore.backup"), MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
             {
                 return;
