@@ -48,7 +48,7 @@ namespace WashAndGo.Dialog
             SetLang();
             // Setting IsChecked raises the Checked or Unchecked handler, which writes the same
             // value back to Settings.
-            m_showBrowserActions.IsChecked = Settings.ShowEmailClientActionDialog;
+            m_showEmailClientActions.IsChecked = Settings.ShowEmailClientActionDialog;
             
         }
 
@@ -71,33 +71,33 @@ namespace WashAndGo.Dialog
         private void MCloseWashAndGoClick(object sender, RoutedEventArgs e)
         {
             Action = Actions.CLOSE_WASH_AND_GO;
-            m_showBrowserActions.IsChecked = true;
+            m_showEmailClientActions.IsChecked = true;
             Settings.EmailClientAction = Actions.CLOSE_WASH_AND_GO;
             DialogResult = true;
         }
 
 
-        private void MIgnoreBrowserClick(object sender, RoutedEventArgs e)
+        private void MIgnoreEmailClientClick(object sender, RoutedEventArgs e)
         {
             Action = Actions.IGNORE_EMAIL_CLIENT;
             Settings.EmailClientAction = Actions.IGNORE_EMAIL_CLIENT;
             // Setting DialogResult closes the window and makes ShowDialog return true.
             DialogResult = true;
         }
-        private void MCloseBrowserClick(object sender, RoutedEventArgs e)
+        private void MCloseEmailClientClick(object sender, RoutedEventArgs e)
         {
             Action = Actions.CLOSE_EMAIL_CLIENT;
             Settings.EmailClientAction = Actions.CLOSE_EMAIL_CLIENT;
             DialogResult = true;
         }
 
-        private void MShowBrowserActionsChecked(object sender, RoutedEventArgs e)
+        private void MShowEmailClientActionsChecked(object sender, RoutedEventArgs e)
         {
             // Persisted on every toggle, whichever button later closes the dialog.
             Settings.ShowEmailClientActionDialog = true;
         }
 
-        private void MShowBrowserActionsUnchecked(object sender, RoutedEventArgs e)
+        private void MShowEmailClientActionsUnchecked(object sender, RoutedEventArgs e)
         {
             Settings.ShowEmailClientActionDialog = false;
         }
