@@ -56,7 +56,7 @@ namespace WashAndGo.Dialog
                 m_infoText.Text = Settings.Language.GetEntry("dlg.filesshredder.info");
                 m_addfolderText.Text = Settings.Language.GetEntry("dlg.filesshredder.add.folder");
                 m_addFileText.Text = Settings.Language.GetEntry("dlg.filesshredder.add.file");
-                m_addElementText.Text = Settings.Language.GetEntry("dlg.filesshredder.add.element");
+                m_removeItemText.Text = Settings.Language.GetEntry("dlg.filesshredder.add.element");
                 m_clearListText.Text = Settings.Language.GetEntry("dlg.filesshredder.clear.list");
                 m_shreddernNowText.Text = Settings.Language.GetEntry("dlg.filesshredder.shreddern.now");
                 m_filesRemoveText.Text = Settings.Language.GetEntry("dlg.filesshredder.files.remove");
