@@ -624,7 +624,7 @@ namespace WashAndGo
 			}	
 		}
 
-		private void Item_Click(object sender, EventArgs e)
+		private void m_updateCheck_Click(object sender, EventArgs e)
 		{
 			ThreadPool.QueueUserWorkItem(delegate(object o)
 			{

@@ -182,7 +182,7 @@ namespace WashAndGo.Dialog
 			}
 		}
 		
-		void Button_Click(object sender, RoutedEventArgs e)
+		void m_cancel_Click(object sender, RoutedEventArgs e)
 		{
 			m_client.CancelAsync();
 			DialogResult = false;

@@ -327,7 +327,7 @@ namespace WashAndGo.Forms
 			}
 		}
 
-		private void Link_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)
+		private void m_cleanSelectionLink_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
 			CleaningRange d = new CleaningRange();
 			d.ShowDialog();

@@ -171,13 +171,13 @@ namespace WashAndGo.Forms.Cleaner
             }
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void m_cancel_Click(object sender, RoutedEventArgs e)
         {
             if (Canceled != null)
                 Canceled(this, null);
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void m_okay_Click(object sender, RoutedEventArgs e)
         {
             if (Done != null)
                 Done(this, null);
