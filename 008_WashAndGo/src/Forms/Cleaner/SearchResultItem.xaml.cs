@@ -59,20 +59,20 @@ namespace WashAndGo.Forms.Cleaner
                 // Scaled in steps of 1024 with one language entry per step, e.g. 3,145,728 gives
                 // 3072, then "3.00" with sri.3. Values below 1 show as ".50", with no leading
                 // zero.
-                float i = node.CleanDataSize;
-                if (i > 0)
+                float size = node.CleanDataSize;
+                if (size > 0)
                 {
-                    if (i < 1024)
-                        m_size.Text = String.Format(Settings.Language.GetEntry("dlg.forms.cleaner.main.sri.1"), node.ChildNodes.Count(), i.ToString(".00"));
+                    if (size < 1024)
+                        m_size.Text = String.Format(Settings.Language.GetEntry("dlg.forms.cleaner.main.sri.1"), node.ChildNodes.Count(), size.ToString(".00"));
                     else
                     {
-                        i /= 1024;
-                        if (i < 1024)
-                            m_size.Text = String.Format(Settings.Language.GetEntry("dlg.forms.cleaner.main.sri.2"), node.ChildNodes.Count(), i.ToString(".00"));
+                        size /= 1024;
+                        if (size < 1024)
+                            m_size.Text = String.Format(Settings.Language.GetEntry("dlg.forms.cleaner.main.sri.2"), node.ChildNodes.Count(), size.ToString(".00"));
                         else
                         {
-                            i /= 1024;
-                            m_size.Text = String.Format(Settings.Language.GetEntry("dlg.forms.cleaner.main.sri.3"), node.ChildNodes.Count(), i.ToString(".00"));
+                            size /= 1024;
+                            m_size.Text = String.Format(Settings.Language.GetEntry("dlg.forms.cleaner.main.sri.3"), node.ChildNodes.Count(), size.ToString(".00"));
                         }
                     }
                 }
@@ -80,7 +80,7 @@ namespace WashAndGo.Forms.Cleaner
                 int reg = m_node.GetAllSubnodesOfType(ResultTreeNodeType.Registry).Count() + m_node.GetAllSubnodesOfType(ResultTreeNodeType.RegistryKeyData).Count();
                 if (reg > 0)
                 {
-                    // Appended, so when i is 0 only the registry text is shown.
+                    // Appended, so when size is 0 only the registry text is shown.
                     m_size.Text += String.Format(Settings.Language.GetEntry("dlg.forms.cleaner.main.sri.reg"), reg);
                 }
             }
