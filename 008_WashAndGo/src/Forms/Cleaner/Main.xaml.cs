@@ -110,7 +110,7 @@ namespace WashAndGo.Forms.Cleaner
  private void init ()
         {
             m_searchHelper = new SearchHelper(CurrentSearch, m_status);
-            m_searchHelper.Search.Finished += new EventHandler(Search_StatusChanged);
+            m_searchHelper.Search.Finished += new EventHandler(Search_Finished);
             // A search that is already Done shows the buttons at once instead of waiting for
             // Finished.
             if (m_searchHelper.Search.Status == StatusTypes.Done)
@@ -129,7 +129,7 @@ namespace WashAndGo.Forms.Cleaner
             }
         }
 
-        private void Search_StatusChanged(object sender, EventArgs e)
+        private void Search_Finished(object sender, EventArgs e)
         {
             // This tests CurrentSearch, not the sender, so only the search now current can show
             // the buttons.
@@ -188,7 +188,7 @@ namespace WashAndGo.Forms.Cleaner
         /// <summary>
         /// Hiding the buttons first keeps a second click from starting another run while this one
         /// is in progress. This handler is also called with null sender and args from
-        /// Search_StatusChanged, so it must not use them.
+        /// Search_Finished, so it must not use them.
         /// </summary>
         private void m_cleaning_Click(object sender, RoutedEventArgs e)
         {
@@ -492,7 +492,7 @@ namespace WashAndGo.Forms.Cleaner
                     // An offset outside 1..BytesCount shows as 0. For example, 512 of 2048 bytes
                     // gives 25 %.
                     m_backupProgressBar.Value = m_backup.CurrentBytesOffset > 0 && m_backup.CurrentBytesOffset <= m_backup.BytesCount ? m_backup.CurrentBytesOffset : 0;
-                    m_backupInfoText.Text = string.Format(Settings.Language.GetEntry("dlg.forms.cleaner.main.back.info.text"), (int)(((double)m_backupProgressBar.Value / (double)m_backupProgressBar.Maximum) * 100));
+                    m_backupInfoText.Text = string.Format(Settings.Language.GetEntry("dlg.forms.cleaner.main.back.info.text"), (int)((m_backupProgressBar.Value / m_backupProgressBar.Maximum) * 100));
                 }));
         }
 
@@ -703,9 +703,9 @@ namespace WashAndGo.Forms.Cleaner
             m_ignoreBrowser = ignoreBrowser;
 
             // Clearing Clean while a rescan runs means outside callers cannot start another one.
-            // Search_StatusChanged or m_cleaner_Finished set it again.
+            // Search_Finished or m_cleaner_Finished set it again.
             Clean = null;
-            // With force, Search_StatusChanged starts cleaning on its own once the new search is
+            // With force, Search_Finished starts cleaning on its own once the new search is
             // Done, then clears the flag; without, it waits for the user's click.
             Force = force;
             // Clean can be invoked from outside, so the controls are reset on the UI thread.
@@ -722,7 +722,7 @@ namespace WashAndGo.Forms.Cleaner
                     m_backButton.Visibility = Visibility.Hidden;
                     m_protocolButton.Visibility = Visibility.Hidden;
                     // Assigning CurrentSearch raises CurrentSearchChanged, which runs init and
-                    // attaches Search_StatusChanged to the new search's Finished. This must happen
+                    // attaches Search_Finished to the new search's Finished. This must happen
                     // before Start below, or a fast finish would go unseen.
                     CurrentSearch = new WashAndGo.Api.Search(Log.ErrorHandler, "WashAndGo", App.SHREDDER_LOCK, Settings.IsGermanLanguage);
                     // Only the exclusions the user has checked go into the new search, as their
