@@ -454,7 +454,7 @@ namespace WashAndGo
                         }
                         else if (cont as Dialog.Schedule.WeeklyContainer != null)
                         {
-                            Dialog.Schedule.WeeklyContainer wCont = (Dialog.Schedule.WeeklyContainer)(cont as Dialog.Schedule.WeeklyContainer);
+                            Dialog.Schedule.WeeklyContainer wCont = cont as Dialog.Schedule.WeeklyContainer;
                             // An empty day list creates no task, although the previous job has
                             // already been removed above.
                             if (wCont.Days.Count > 0)
@@ -538,7 +538,7 @@ namespace WashAndGo
                     throw new Exception("no value");
                 // Data and type are stored under separate keys, so the type must match the
                 // serialized data or deserialization uses the wrong class.
-                return (Dialog.Schedule.Container.Types.Daily == autoCleaningOwnTimingType) ? (Dialog.Schedule.Container)(Dialog.Schedule.DailyContainer)SerializationHelper.Deserialize(typeof(Dialog.Schedule.DailyContainer), SaveData) : (Dialog.Schedule.WeeklyContainer)SerializationHelper.Deserialize(typeof(Dialog.Schedule.WeeklyContainer), SaveData);
+                return (Dialog.Schedule.Container.Types.Daily == autoCleaningOwnTimingType) ? (Dialog.Schedule.Container)SerializationHelper.Deserialize(typeof(Dialog.Schedule.DailyContainer), SaveData) : (Dialog.Schedule.WeeklyContainer)SerializationHelper.Deserialize(typeof(Dialog.Schedule.WeeklyContainer), SaveData);
             }
             set
             {

@@ -220,15 +220,15 @@ namespace WashAndGo.Dialog
                     if (m_radioButtonDailyEveryWorkday.IsChecked ?? false)
                         dc.Interval = -1;
                     else
-                        dc.Interval = (int)m_dailyInterval.Value;
-                    dc.Hour = (int)m_dailyHours.Value;
-                    dc.Minute = (int)m_dailyMin.Value;
+                        dc.Interval = m_dailyInterval.Value;
+                    dc.Hour = m_dailyHours.Value;
+                    dc.Minute = m_dailyMin.Value;
                     CreatedContainer = dc;
                 }
                 else if (m_radioButtonWeekly.IsChecked ?? false)
                 {
                     WeeklyContainer wc = new WeeklyContainer();
-                    wc.Interval = (int)m_weeklyInterval.Value;
+                    wc.Interval = m_weeklyInterval.Value;
                     if (m_monday.IsChecked ?? false)
                         wc.Days.Add(DayOfWeek.Monday);
                     if (m_tuesday.IsChecked ?? false)
@@ -243,8 +243,8 @@ namespace WashAndGo.Dialog
                         wc.Days.Add(DayOfWeek.Saturday);
                     if (m_sunday.IsChecked ?? false)
                         wc.Days.Add(DayOfWeek.Sunday);
-                    wc.Hour = (int)m_weeklyHour.Value;
-                    wc.Minute = (int)m_weeklyMin.Value;
+                    wc.Hour = m_weeklyHour.Value;
+                    wc.Minute = m_weeklyMin.Value;
                     CreatedContainer = wc;
                 }
                 else
