@@ -134,13 +134,13 @@ namespace WashAndGo
                             // is search, then a backup if enabled, then the clean. With backups
                             // on, the clean starts only from the backup's Finished event.
                             search.Finished +=
-                                (ep, @as) =>
+                                (searchSender, searchArgs) =>
                                 {
                                     // start backup
                                     if (Settings.UseBackups)
                                     {
                                         var backup = search.CreateBackup();
-                                        backup.Finished += (by, el) =>
+                                        backup.Finished += (backupSender, backupArgs) =>
                                             {
                                                 // start clean
                                                 var cleaner = backup.CreateClean(Settings.DeleteMethod, Settings.ProtocolsType, Settings.IsGermanLanguage);
