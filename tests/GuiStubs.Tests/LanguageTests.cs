@@ -15,9 +15,9 @@ public class LanguageTests
     public void EveryKeyTheGuiReadsHasAUsableTextInEachLanguage()
     {
         string dir = AppDomain.CurrentDomain.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(dir, "008_WashAndGo")))
+        while (!Directory.Exists(Path.Combine(dir, "WashAndGo")))
             dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-        var keys = Directory.GetFiles(Path.Combine(dir, "008_WashAndGo", "src"), "*.cs", SearchOption.AllDirectories)
+        var keys = Directory.GetFiles(Path.Combine(dir, "WashAndGo", "src"), "*.cs", SearchOption.AllDirectories)
             .SelectMany(f => Regex.Matches(File.ReadAllText(f), "GetEntry\\(\"([^\"]+)\"\\)").Cast<Match>())
             .Select(m => m.Groups[1].Value).Distinct().ToList();
         Assert.NotEmpty(keys);

@@ -21,7 +21,7 @@ public class ShredderTests : IDisposable
         return path;
     }
 
-    // As 008's FileShredder dialog does: Files, SetMethod(method, 0, 1, 1), Delete(true).
+    // As WashAndGo's FileShredder dialog does: Files, SetMethod(method, 0, 1, 1), Delete(true).
     [Fact]
     public void DialogShredsQueuedFilesAndReportsThem()
     {
@@ -67,7 +67,7 @@ public class ShredderTests : IDisposable
         Assert.Equal(1, ends);
     }
 
-    // As 008's dialog cancels: Abort from another thread while Delete(true) waits stops the run
+    // As WashAndGo's dialog cancels: Abort from another thread while Delete(true) waits stops the run
     // before its remaining files are shredded.
     [Fact]
     public void AbortStopsDeleteThatWaits()

@@ -10,7 +10,7 @@ using WashAndGo.Dialog;
 using WashAndGo.Dialog.Schedule;
 using Xunit;
 
-// Only 008 code that runs without a WPF type: App, the windows and Log.InitLogging (which reads
+// Only WashAndGo code that runs without a WPF type: App, the windows and Log.InitLogging (which reads
 // App) need WPF and are not run here.
 public class WashAndGoTests
 {
